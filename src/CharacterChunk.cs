@@ -1,0 +1,6 @@
+using System.Diagnostics.CodeAnalysis;
+using UnityEngine;
+
+[ExcludeFromCodeCoverage]
+class CharacterChunk : ScriptableObject {
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public class DestroyAfterTime : MonoBehaviour {
+
+	public float afterTime = 3;
+	float time;
+
+	void OnEnable () {
+		time = 0;
+	}
+
+	void OnDisable () {
+		time = 0;
+	}
+	
+	// Update is called once per frame
+	void Update () {
+
+		time += Time.deltaTime;
+		if( time >= afterTime )
+		{
+			time = 0;
+			Utils.DestroyObject( gameObject, true );
+		}
+	}
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class KeepAtHeight : MonoBehaviour {
+	
+	public float y;
+	public float amount = 10;
+	// Use this for initialization
+	void Start () {
+	}
+	
+	void FixedUpdate () {
+		float height = y - transform.position.y;
+		if(height > 0)
+		{
+		}
+	}
+}
