@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.Audio.AudioMixerGroup: a named group of an AudioMixer.
+namespace UnityEngine.Audio
+{
+    public class AudioMixerGroup : Object
+    {
+    }
+}

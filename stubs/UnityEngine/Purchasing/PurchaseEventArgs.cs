@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.Purchasing.PurchaseEventArgs: the product of a completed purchase.
+namespace UnityEngine.Purchasing
+{
+    public class PurchaseEventArgs
+    {
+        public Product purchasedProduct { get; private set; }
+
+        public PurchaseEventArgs(Product purchasedProduct)
+        {
+            this.purchasedProduct = purchasedProduct;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.Purchasing.PurchaseFailureReason: why a purchase failed.
+namespace UnityEngine.Purchasing
+{
+    public enum PurchaseFailureReason
+    {
+        PaymentDeclined,
+        ProductUnavailable,
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in for UnityEngine.Texture: keeps its size and sampling settings; holds no image.
+namespace UnityEngine
+{
+    public class Texture : Object
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
+        public int anisoLevel { get; set; } = 1;
+    }
+
+    public enum FilterMode
+    {
+        Point,
+        Bilinear,
+        Trilinear
+    }
+
+    public enum TextureWrapMode
+    {
+        Repeat,
+        Clamp
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for UnityEngine.UI.ILayoutElement: the sizes an element offers to layout.
+namespace UnityEngine.UI
+{
+    public interface ILayoutElement
+    {
+        float minWidth { get; }
+        float preferredWidth { get; }
+        float flexibleWidth { get; }
+        float minHeight { get; }
+        float preferredHeight { get; }
+        float flexibleHeight { get; }
+        int layoutPriority { get; }
+        void CalculateLayoutInputHorizontal();
+        void CalculateLayoutInputVertical();
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.UI.Text: a UI text element; src only derives from it.
+namespace UnityEngine.UI
+{
+    public class Text : Graphic
+    {
+    }
+}
