@@ -106,7 +106,7 @@ public class BiPed : CharacterSlice {
 			if (forcedBodySlice != null) {
 				return forcedBodySlice;
 			}
-			BodySlice r = CharacterTurnTable.Instance.GetMatchingSlice(this, CharacterSlice.Type.Body) as BodySlice;
+			BodySlice r = CharacterTurnTable.Instance.GetMatchingSlice(this, (int)CharacterSlice.Type.Body) as BodySlice;
 			return r;
 		}
 	}
@@ -115,7 +115,7 @@ public class BiPed : CharacterSlice {
 			if (forcedHeadSlice != null) {
 				return forcedHeadSlice;
 			}
-			HeadSlice r = CharacterTurnTable.Instance.GetMatchingSlice(this, CharacterSlice.Type.Head) as HeadSlice;
+			HeadSlice r = CharacterTurnTable.Instance.GetMatchingSlice(this, (int)CharacterSlice.Type.Head) as HeadSlice;
 			return r;
 		}
 	}
@@ -1315,7 +1315,7 @@ public class BiPed : CharacterSlice {
 	/// Returns true only on the transition from alive to fallen. A null foot falls back to
 	/// currentFoot. The main character is turned into a corpse and loses its combo.
 	/// </summary>
-	public bool FallOver(DeathType withDeathType, Foot becauseOfFoot) {
+	public bool FallOver(DeathType withDeathType, Foot becauseOfFoot = null) {
 		if (!hasFallenOver && !movementProperties.isInvincible && !DebugOptions.Invincible) {
 			bool isMainCharacter = this == Instance;
 			if (isMainCharacter) {

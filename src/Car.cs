@@ -239,7 +239,7 @@ public class Car : MonoBehaviour {
                     }
 
                     // Outside play, cars stay held at the crossing.
-                    if (gameState != Game.MenuState.InGame) {
+                    if (gameState != MenuState.Gameplay) {
                         canCross = true;
                     }
 

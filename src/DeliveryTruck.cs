@@ -42,7 +42,7 @@ public class DeliveryTruck : MonoBehaviour
 		RandomSoundCollectionHelper.PreloadNextClip( crateCollisionSounds );
 		if( !hasZoomedOutCompletely && awardedCoinsAtTime >= 0f )
 		{
-			if( Game.Instance.menuState == MainButtons.MenuState.None || zoomedInAmount < 0.001f )
+			if( Game.Instance.menuState == MenuState.Gameplay || zoomedInAmount < 0.001f )
 			{
 				hasZoomedOutCompletely = true;
 			}
@@ -86,8 +86,8 @@ public class DeliveryTruck : MonoBehaviour
 			if( Physics.CheckBox( noPlayerBounds.position, noPlayerBounds.localScale * 0.5f, Quaternion.identity, Layers.PlayerCorpse.Mask ) )
 			{
 				BiPed.ActiveDeadInstance.RebaseWholeBody(
-					position: Vector3.forward * ( Game.Instance.mainMenuCameraLookat.z + 15f ) + Vector3.up * 0.5f,
-					rotation: Quaternion.Euler( -90f, 90f, -90f ) );
+					basePos: Vector3.forward * ( Game.Instance.mainMenuCameraLookat.z + 15f ) + Vector3.up * 0.5f,
+					baseRot: Quaternion.Euler( -90f, 90f, -90f ) );
 			}
 		}
 	}

@@ -62,7 +62,7 @@ public class For
 	{
 		public Transform transform;
 		public Enumerator GetEnumerator() { return new Enumerator(transform); }
-		public struct Enumerator
+		public struct Enumerator : System.IDisposable
 		{
 			private Transform transform;
 			private Transform current;
@@ -76,6 +76,7 @@ public class For
 			public Transform Current { get { return current; } }
 
 			public void Reset() { current = null; }
+			public void Dispose() { }
 
 			public bool MoveNext()
 			{

@@ -9,7 +9,7 @@ public class LanguageChangeButton : MonoBehaviour {
     Translations.SupportedLanguage language;
 	// Use this for initialization
 	void Start () {
-        for (Translations.SupportedLanguage l = Translations.SupportedLanguage.English; l < Translations.SupportedLanguage.NumLanguages; ++l)
+        for (Translations.SupportedLanguage l = Translations.SupportedLanguage.English; l < Translations.SupportedLanguage.Count; ++l)
         {
             var actualLang = Translations.Instance.GetLanguage(l);
             if (actualLang.name == name)

@@ -135,7 +135,7 @@ public class MainButtons : MonoBehaviour
 			if( Utils.IsVisible( ReviveMenuState ) ) {
 				return true;
 			}
-			return uploadCanvasInAmount > 0 && Game.Instance.menuState == GameMenuState.Menu && mainMenuCanvas.gameObject.activeInHierarchy;
+			return uploadCanvasInAmount > 0 && Game.Instance.menuState == MenuState.Gameplay && mainMenuCanvas.gameObject.activeInHierarchy;
 		}
 	}
 

@@ -156,9 +156,9 @@ public class OnesieUpsell : MonoBehaviour {
 
 	public static void PurchaseMade() {
 		if (ActiveInstance != null) {
-			// With the offer still on screen, the reward is 10 animated coins; without it, 300
-			// coins are added directly.
-			Game.Instance.AddCollectedCoins(10, ActiveInstance.spawnCoinsFrom.position, ActiveInstance.spawnCoinsFrom.transform.rotation, destination: Coin.Destination.CoinCounter_MainMenu, noMagnetTime: 30, burstDelay: 0.05f);
+			// With the offer still on screen, the 300 coins fly in as 30 animated coins of 10;
+			// without it, they are added directly.
+			Game.Instance.AddCollectedCoins(10, ActiveInstance.spawnCoinsFrom.position, ActiveInstance.spawnCoinsFrom.transform.rotation, destination: Coin.Destination.CoinCounter_MainMenu, count: 30, timeDelayBetweenEachCoin: 0.05f);
 		}
 		else {
 			Inventory.Instance.Coins.Value += 300; // just grant coins, no fancy animations or anything.

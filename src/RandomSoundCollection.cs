@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using Utils;
 
 [CreateAssetMenu]
 public class RandomSoundCollection : ScriptableObject, ISerializationCallbackReceiver
@@ -134,7 +133,7 @@ public class RandomSoundCollection : ScriptableObject, ISerializationCallbackRec
         var clip = __GetNextSoundToPlayInternal();
         if (clip != null)
         {
-            Utils.Utils.Play(clip, mixerGroup, volumeScale*volume);
+            Utils.Play(clip, mixerGroup, volumeScale*volume);
         }
     }
 

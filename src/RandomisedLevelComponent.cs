@@ -37,9 +37,9 @@ public class RandomisedLevelComponent : MonoBehaviour
                         m_seed = r.seed;
                         // Negative coordinates wrap through the uint cast. For example, x = -0.5
                         // gives -64, which becomes 4294967232.
-                        m_seed = Utils.Utils.sdbm(m_seed, (uint)Mathf.RoundToInt(v.x * 128));
-                        m_seed = Utils.Utils.sdbm(m_seed, (uint)Mathf.RoundToInt(v.y * 128));
-                        m_seed = Utils.Utils.sdbm(m_seed, (uint)Mathf.RoundToInt(v.z * 128));
+                        m_seed = Utils.sdbm(m_seed, (uint)Mathf.RoundToInt(v.x * 128));
+                        m_seed = Utils.sdbm(m_seed, (uint)Mathf.RoundToInt(v.y * 128));
+                        m_seed = Utils.sdbm(m_seed, (uint)Mathf.RoundToInt(v.z * 128));
 
                         m_hasChosenSeed = true;
                         break;
@@ -88,7 +88,7 @@ public class RandomisedLevelComponent : MonoBehaviour
         m_hasChosenSeed = true;
         // Overrides the hierarchy seed with one from index alone and drops the cached Random so
         // the new seed takes effect.
-        m_seed = Utils.Utils.sdbm(1, (uint)index);
+        m_seed = Utils.sdbm(1, (uint)index);
         m_rand = null;
     }
 

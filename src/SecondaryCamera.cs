@@ -341,7 +341,7 @@ public class SecondaryCamera : MonoBehaviour
                 }
             }
             
-            Graphics.Blit(target, null);
+            Graphics.Blit(target, (RenderTexture)null);
         }
 
         // The main camera's field of view and pose are put back to their saved state and the
