@@ -1,0 +1,210 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Text.Json;
+using UnityEngine;
+
+/// <summary>
+/// Runs the host's typed commands, one line at a time, writing what they print to a TextWriter.
+/// </summary>
+public class Commands
+{
+    readonly TextWriter output;
+
+    public Commands(TextWriter output)
+    {
+        this.output = output;
+    }
+
+    static float F(string s)
+    {
+        return float.Parse(s, CultureInfo.InvariantCulture);
+    }
+
+    public void Run(string line)
+    {
+        var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0)
+        {
+            return;
+        }
+        try
+        {
+            switch (words[0])
+            {
+                case "frames":
+                    EngineHost.Frames(int.Parse(words[1]));
+                    break;
+                case "hold":
+                    Input.SetKey(KeyCode.Space, true);
+                    EngineHost.Frames(int.Parse(words[1]));
+                    Input.SetKey(KeyCode.Space, false);
+                    EngineHost.Frame();
+                    break;
+                case "key":
+                    var key = Enum.Parse<KeyCode>(words[1], true);
+                    Input.SetKey(key, true);
+                    EngineHost.Frame();
+                    Input.SetKey(key, false);
+                    break;
+                case "click":
+                    Click(words[1]);
+                    break;
+                case "tap":
+                    Input.SetMousePosition(new Vector3(F(words[1]), F(words[2]), 0f));
+                    Input.SetMouseButton(0, true);
+                    EngineHost.Frame();
+                    Input.SetMouseButton(0, false);
+                    EngineHost.Frame();
+                    break;
+                case "drag":
+                    Drag(new Vector3(F(words[1]), F(words[2]), 0f), new Vector3(F(words[3]), F(words[4]), 0f), int.Parse(words[5]));
+                    break;
+                case "show":
+                    Show();
+                    break;
+                case "prefs":
+                    Prefs();
+                    break;
+                case "option":
+                    Option(words.Length > 1 ? words[1] : null, words.Length > 2 ? words[2] : null);
+                    break;
+                default:
+                    output.WriteLine("unknown command: " + words[0]);
+                    break;
+            }
+        }
+        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+        {
+            output.WriteLine("bad command: " + line + " (" + e.Message + ")");
+        }
+    }
+
+    void Click(string name)
+    {
+        foreach (var button in UnityEngine.Object.FindObjectsOfType<MeshButton>())
+        {
+            if (button.name == name && button.isActiveAndEnabled)
+            {
+                if (!button.interactable)
+                {
+                    output.WriteLine("not interactable: " + name);
+                }
+                button.OnPressed();
+                EngineHost.Frame();
+                return;
+            }
+        }
+        output.WriteLine("no active button: " + name);
+    }
+
+    void Drag(Vector3 from, Vector3 to, int frames)
+    {
+        Input.SetMousePosition(from);
+        Input.SetMouseButton(0, true);
+        EngineHost.Frame();
+        for (int i = 1; i <= frames; i++)
+        {
+            Input.SetMousePosition(Vector3.Lerp(from, to, i / (float)frames));
+            EngineHost.Frame();
+        }
+        Input.SetMouseButton(0, false);
+        EngineHost.Frame();
+    }
+
+    /// <summary>
+    /// The text of each active FontRenderer (its translation, or the text set on it, with its
+    /// number inserted) and the name of each active, interactable MeshButton.
+    /// </summary>
+    void Show()
+    {
+        var textField = typeof(FontRenderer).GetField("text", BindingFlags.Instance | BindingFlags.NonPublic);
+        foreach (var font in UnityEngine.Object.FindObjectsOfType<FontRenderer>())
+        {
+            if (!font.isActiveAndEnabled)
+            {
+                continue;
+            }
+            var text = font.translationKey != null && !string.IsNullOrEmpty(font.translationKey.Key) ? font.translationKey.Translation : (string)textField.GetValue(font);
+            if (!string.IsNullOrEmpty(text))
+            {
+                try
+                {
+                    text = string.Format(text, font.numberToInsert);
+                }
+                catch (FormatException)
+                {
+                }
+                output.WriteLine("text: " + text);
+            }
+        }
+        foreach (var button in UnityEngine.Object.FindObjectsOfType<MeshButton>())
+        {
+            if (button.isActiveAndEnabled && button.interactable)
+            {
+                output.WriteLine("button: " + button.name);
+            }
+        }
+    }
+
+    void Prefs()
+    {
+        if (!File.Exists(EngineHost.PlayerPrefsPath))
+        {
+            return;
+        }
+        using (var doc = JsonDocument.Parse(File.ReadAllText(EngineHost.PlayerPrefsPath)))
+        {
+            foreach (var kind in doc.RootElement.EnumerateObject())
+            {
+                foreach (var pref in kind.Value.EnumerateObject())
+                {
+                    output.WriteLine(pref.Name + " = " + pref.Value);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The debug panel: with no name lists the options; sets (or prints) a property, or calls a
+    /// method, of SROptions.Current.
+    /// </summary>
+    void Option(string name, string value)
+    {
+        var options = SROptions.Current;
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.IgnoreCase;
+        if (name == null)
+        {
+            foreach (var p in typeof(SROptions).GetProperties(flags))
+            {
+                output.WriteLine(p.Name + " = " + p.GetValue(options));
+            }
+            foreach (var m in typeof(SROptions).GetMethods(flags))
+            {
+                if (!m.IsSpecialName && m.GetParameters().Length == 0)
+                {
+                    output.WriteLine(m.Name + "()");
+                }
+            }
+            return;
+        }
+        var property = typeof(SROptions).GetProperty(name, flags);
+        if (property != null)
+        {
+            if (value != null)
+            {
+                property.SetValue(options, Convert.ChangeType(value, property.PropertyType, CultureInfo.InvariantCulture));
+            }
+            output.WriteLine(property.Name + " = " + property.GetValue(options));
+            return;
+        }
+        var method = typeof(SROptions).GetMethod(name, flags, Type.EmptyTypes);
+        if (method == null)
+        {
+            output.WriteLine("no option: " + name);
+            return;
+        }
+        method.Invoke(options, BindingFlags.DoNotWrapExceptions, null, null, null);
+    }
+}
