@@ -9,9 +9,17 @@ public static class Placeholders
 {
     public static Transform holder;
 
+    /// <summary>
+    /// Once a run: like assets, the placeholders outlive a reset of the scene.
+    /// </summary>
     public static void Register()
     {
+        if (holder != null)
+        {
+            return;
+        }
         holder = new GameObject("Placeholders").transform;
+        holder.gameObject.hideFlags = HideFlags.DontSave;
         holder.gameObject.SetActive(false);
         var legs = Legs();
         var body = Body();

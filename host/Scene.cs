@@ -101,7 +101,8 @@ public static class Scene
     public static Game Build()
     {
         Placeholders.Register();
-        var prefabs = Placeholders.holder;
+        var prefabs = new GameObject("Prefabs").transform;
+        prefabs.gameObject.SetActive(false);
         var root = new GameObject("Scene");
         root.SetActive(false);
         var r = root.transform;

@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using UnityEngine;
 using Xunit;
 
 public class BootTests
@@ -8,25 +5,13 @@ public class BootTests
     [Fact]
     public void BootsToTheMenuAndLeavesTheStartupCamera()
     {
-        EngineHost.Reset();
-        var prefs = Path.Combine(Path.GetTempPath(), "boot-" + Guid.NewGuid() + ".json");
-        EngineHost.PlayerPrefsPath = prefs;
-        var game = Scene.Build();
-        var output = new StringWriter();
-        var commands = new Commands(output);
+        var test = new TestGame(leaveStartupCamera: false);
+        Assert.Contains("button: Start", test.Run("show"));
+        Assert.True(test.game.IsInStartupCamera);
 
-        commands.Run("frames 120");
-        commands.Run("show");
-        Assert.Contains("button: Start", output.ToString());
-        Assert.True(game.IsInStartupCamera);
-
-        commands.Run("click Start");
-        commands.Run("frames 120");
-        output.GetStringBuilder().Clear();
-        commands.Run("show");
-        Assert.False(game.IsInStartupCamera);
-        Assert.True(game.IsInGameplay);
-        Assert.Contains("text: Tap to take a step", output.ToString());
-        File.Delete(prefs);
+        test.Run("click Start", "frames 120");
+        Assert.False(test.game.IsInStartupCamera);
+        Assert.True(test.game.IsInGameplay);
+        Assert.Contains("text: Tap to take a step", test.Run("show"));
     }
 }

@@ -122,17 +122,16 @@ namespace UnityEngine
         {
             foreach (var g in objects.ToArray())
             {
-                if ((object)g.transform.parentTransform == null)
+                if ((object)g.transform.parentTransform == null && !g.keptOnLoad && (g.hideFlags & HideFlags.DontSave) == 0)
                 {
                     DestroyNow(g);
                 }
             }
-            objects.Clear();
+            objects.RemoveAll(g => g.destroyed);
             coroutines.Clear();
             invokes.Clear();
             pendingDestroys.Clear();
             timedDestroys.Clear();
-            Resources.Clear();
             Time.Reset();
             Input.Reset();
             Screen.Reset();

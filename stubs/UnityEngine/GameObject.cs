@@ -9,6 +9,7 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfField = true;
         internal bool inScene;
+        internal bool keptOnLoad;
 
         public int layer;
         public string tag = "Untagged";

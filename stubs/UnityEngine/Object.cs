@@ -75,6 +75,11 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target)
         {
+            var go = target as GameObject ?? (target as Component)?.gameObject;
+            if ((object)go != null)
+            {
+                go.keptOnLoad = true;
+            }
         }
 
         public static T FindObjectOfType<T>() where T : Object

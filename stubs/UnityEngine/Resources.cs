@@ -61,9 +61,5 @@ namespace UnityEngine
             assets[path] = asset;
         }
 
-        internal static void Clear()
-        {
-            assets.Clear();
-        }
     }
 }

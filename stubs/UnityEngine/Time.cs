@@ -43,12 +43,9 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            now = unscaledNow = fixedNow = 0;
-            frameDelta = unscaledDeltaTime = 1f / 60f;
             inFixedStep = false;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;
-            frameCount = 0;
         }
     }
 }

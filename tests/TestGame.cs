@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// Boots the host's scene on a fresh PlayerPrefs file and drives it with the host's commands.
+/// </summary>
+public class TestGame
+{
+    public readonly Game game;
+    readonly StringWriter output = new StringWriter();
+    readonly Commands commands;
+
+    public TestGame(bool leaveStartupCamera = true)
+    {
+        EngineHost.Reset();
+        EngineHost.PlayerPrefsPath = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".json");
+        Inventory.Instance.Reload();
+        game = Scene.Build();
+        commands = new Commands(output);
+        Run("frames 120");
+        if (leaveStartupCamera)
+        {
+            Run("click Start", "frames 60");
+        }
+    }
+
+    /// <summary>
+    /// Runs the commands and returns what they printed.
+    /// </summary>
+    public string Run(params string[] lines)
+    {
+        output.GetStringBuilder().Clear();
+        foreach (var line in lines)
+        {
+            commands.Run(line);
+        }
+        return output.ToString();
+    }
+}
