@@ -4,6 +4,17 @@ using Xunit;
 public class CharacterTests
 {
     [Fact]
+    public void SelectedCharacterIsBuiltFromItsDataOnThePlaceholderModels()
+    {
+        new TestGame();
+        var legs = BiPed.Instance;
+        Assert.Equal(2, legs.feet.Length);
+        Assert.NotNull(legs.desiredBodySlice.Shoulders);
+        Assert.NotNull(legs.desiredHeadSlice.Head);
+        Assert.Equal("Pip", legs.properties.characterProperties.name);
+    }
+
+    [Fact]
     public void UnlockedSliceIsSavedAndReadBackAfterANewGeneration()
     {
         var test = new TestGame();
