@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Application: a desktop Linux player in English; OpenURL and Quit only write to the log.
+// Stand-in for UnityEngine.Application: a desktop Linux player in English; OpenURL only writes to the log.
 namespace UnityEngine
 {
     public static class Application
@@ -15,9 +15,5 @@ namespace UnityEngine
             Debug.Log("OpenURL: " + url);
         }
 
-        public static void Quit()
-        {
-            Debug.Log("Application.Quit");
-        }
     }
 }

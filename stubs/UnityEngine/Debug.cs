@@ -10,11 +10,6 @@ namespace UnityEngine
             Console.Out.WriteLine(message);
         }
 
-        public static void LogFormat(string format, params object[] args)
-        {
-            Console.Out.WriteLine(format, args);
-        }
-
         public static void LogWarning(object message)
         {
             Console.Out.WriteLine("Warning: " + message);

@@ -8,7 +8,6 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
         static readonly HashSet<int> buttons = new HashSet<int>();
-        static readonly HashSet<int> buttonsDown = new HashSet<int>();
 
         public static bool touchSupported => false;
         public static Touch[] touches => new Touch[0];
@@ -29,11 +28,6 @@ namespace UnityEngine
             return buttons.Contains(button);
         }
 
-        public static bool GetMouseButtonDown(int button)
-        {
-            return buttonsDown.Contains(button);
-        }
-
         public static void SetKey(KeyCode key, bool down)
         {
             if (!down)
@@ -52,9 +46,9 @@ namespace UnityEngine
             {
                 buttons.Remove(button);
             }
-            else if (buttons.Add(button))
+            else
             {
-                buttonsDown.Add(button);
+                buttons.Add(button);
             }
         }
 
@@ -66,7 +60,6 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             keysDown.Clear();
-            buttonsDown.Clear();
         }
 
         internal static void Reset()

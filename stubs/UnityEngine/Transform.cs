@@ -76,12 +76,6 @@ namespace UnityEngine
             set { rotation = Quaternion.Euler(value); }
         }
 
-        public Vector3 localEulerAngles
-        {
-            get { return localRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 forward
         {
             get { return rotation * Vector3.forward; }
@@ -104,11 +98,6 @@ namespace UnityEngine
                 var local = Matrix4x4.TRS(localPosition, localRotation, localScale);
                 return (object)parentTransform == null ? local : parentTransform.localToWorldMatrix * local;
             }
-        }
-
-        public Matrix4x4 worldToLocalMatrix
-        {
-            get { return localToWorldMatrix.inverse; }
         }
 
         public Vector3 TransformPoint(Vector3 point)
