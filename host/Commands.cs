@@ -115,7 +115,9 @@ public class Commands
 
     /// <summary>
     /// The text of each active FontRenderer (its translation, or the text set on it, with its
-    /// number inserted) and the name of each active, interactable MeshButton.
+    /// number inserted), the name and shown value of each active NumericCounter and the name of
+    /// each active, interactable MeshButton, with its icon's name in GlobalReferences; and the
+    /// sun's colour and intensity, the ambient sky colour and the fog colour that the lighting set.
     /// </summary>
     void Show()
     {
@@ -139,11 +141,25 @@ public class Commands
                 output.WriteLine("text: " + text);
             }
         }
+        var valueField = typeof(NumericCounter).GetField("currentValue", BindingFlags.Instance | BindingFlags.NonPublic);
+        foreach (var counter in UnityEngine.Object.FindObjectsOfType<NumericCounter>())
+        {
+            if (counter.isActiveAndEnabled)
+            {
+                output.WriteLine("counter: " + counter.name + " " + Mathf.RoundToInt((float)valueField.GetValue(counter)));
+            }
+        }
+        var sun = LightingSettings.mainLight;
+        if (sun != null)
+        {
+            output.WriteLine("light: sun " + sun.color + " " + sun.intensity.ToString("0.00", CultureInfo.InvariantCulture) + ", ambient " + RenderSettings.ambientSkyColor + ", fog " + Shader.GetGlobalColor("_fogColor"));
+        }
         foreach (var button in UnityEngine.Object.FindObjectsOfType<MeshButton>())
         {
             if (button.isActiveAndEnabled && button.interactable)
             {
-                output.WriteLine("button: " + button.name);
+                var icon = button.icon == null ? null : Array.Find(typeof(GlobalReferences).GetFields(), f => f.FieldType == typeof(Mesh) && (object)f.GetValue(GlobalReferences.Instance) == button.icon);
+                output.WriteLine("button: " + button.name + (icon != null ? " (" + icon.Name + ")" : ""));
             }
         }
     }
@@ -205,6 +221,13 @@ public class Commands
             output.WriteLine("no option: " + name);
             return;
         }
-        method.Invoke(options, BindingFlags.DoNotWrapExceptions, null, null, null);
+        try
+        {
+            method.Invoke(options, BindingFlags.DoNotWrapExceptions, null, null, null);
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e);
+        }
     }
 }

@@ -24,7 +24,7 @@ public static class Placeholders
         var legs = Legs();
         var body = Body();
         var head = Head();
-        foreach (var character in new[] { "Pip", "Dot", "Moss" })
+        foreach (var character in new[] { "Pip", "Dot", "Moss", "Moneybags", "Onesie" })
         {
             foreach (var gender in new[] { "", "_Female" })
             {
@@ -85,8 +85,10 @@ public static class Placeholders
         return Part("HeadModel", holder, new Vector3(0, 1.6f, 0), new Vector3(0.25f, 0.3f, 0.25f), new Vector3(0, 0.15f, 0));
     }
 
-    // A 20 m street: the pavement placer lays the cracks, a checkpoint stands at its start and a
-    // box collider under the road becomes one of BoxManager's boxes.
+    // A 20 m street: the pavement placer lays the cracks from its start, a box collider under the
+    // road becomes one of BoxManager's boxes, and a tagged asset loader at its end places the
+    // checkpoint, a pooled dynamic asset that is switched on where it stands (its label reads its
+    // distance then), so chunk 0's is the "Start" flag at 20 m.
     static GameObject Chunk()
     {
         var root = Scene.Obj("Street", holder);
@@ -94,7 +96,17 @@ public static class Placeholders
         var road = Scene.Add<BoxCollider>("Road", root.transform);
         road.center = new Vector3(-3f, -1f, 0f);
         road.size = new Vector3(6f, 1f, 20f);
-        var checkpoint = Scene.Add<Checkpoint>("Checkpoint", root.transform);
+        var loader = Scene.Add<TaggedAssetLoader>("CheckpointLoader", root.transform);
+        loader.transform.localPosition = new Vector3(0f, 0f, PersistentLevelChunkPlacer.LengthPerChunk);
+        loader.tags = Scene.Tag(3);
+        Scene.Obj("Spot", loader.transform);
+        EngineHost.RegisterResource("Checkpoints/Checkpoint", Checkpoint());
+        return root;
+    }
+
+    static GameObject Checkpoint()
+    {
+        var checkpoint = Scene.Add<Checkpoint>("Checkpoint", holder);
         var rotate = checkpoint.rotateTransform = Scene.Obj("Rotate", checkpoint.transform).transform;
         checkpoint.flag = Scene.Obj("Flag", rotate);
         checkpoint.flagGold = Scene.Obj("FlagGold", rotate);
@@ -104,7 +116,7 @@ public static class Placeholders
         checkpoint.checkPointFont = Scene.Text("CheckpointText", rotate, Strings.Checkpoint);
         checkpoint.triggerSound = new AudioClip();
         checkpoint.triggerSoundGold = new AudioClip();
-        return root;
+        return checkpoint.gameObject;
     }
 
     // The onesie pack offer: a button in the world that opens a zoomed-in menu with buy and back.

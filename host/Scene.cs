@@ -52,6 +52,19 @@ public static class Scene
         return component;
     }
 
+    /// <summary>
+    /// A tag condition that matches the assets carrying that tag (ids in src/Resources/TaggedAssets.json).
+    /// </summary>
+    public static TagConditionsSerialized Tag(int tag)
+    {
+        var condition = new TagConditionsSerialized();
+        condition.serializedNodes = new System.Collections.Generic.List<TagConditionsSerialized.SerializedNode>
+        {
+            new TagConditionsSerialized.SerializedNode { tag = tag, amount = 1f },
+        };
+        return condition;
+    }
+
     static AnimationCurve Line(float from, float to)
     {
         return new AnimationCurve(new Keyframe(0f, from), new Keyframe(1f, to));
@@ -126,6 +139,12 @@ public static class Scene
         game.speedupSounds = new[] { new AudioClip(), new AudioClip() };
         game.comboColorCycle = new[] { Color.yellow, new Color(1f, 0.5f, 0f), Color.red };
         game.backFootPickupCurve = Line(0f, 1f);
+        // The stride: a 20-frame hold carries the lifted foot about a metre; held on, the legs
+        // spread until the stretch kills.
+        game.movementProperties.footSpeed = 4f;
+        game.movementProperties.forwardAcceleration = 12f;
+        game.movementProperties.downSpeed = 20f;
+        game.movementProperties.dieFromSteppingTooFar = true;
         game.timeSlowdownCurve = Line(0.2f, 1f);
         game.coinsGetSound = Sounds();
         game.coinsReachedDestinationSound = Sounds();
@@ -161,7 +180,14 @@ public static class Scene
         lighting.startupSettings = Lighting(Color.white, 1.2f, new Color(1f, 0.9f, 0.7f));
         lighting.shopCharacterSelectSettings = day;
         lighting.launcherModeLighting = night;
-        lighting.weathers = new[] { new LightingSettings.Weather { midday = day, afternoon = day, night = night } };
+        // A clear weather, which play starts with, and an overcast one that weather slots past
+        // the first six (600 m, or 9 minutes of play) may pick.
+        var overcast = Lighting(new Color(0.7f, 0.7f, 0.75f), 0.6f, new Color(0.5f, 0.5f, 0.55f));
+        lighting.weathers = new[]
+        {
+            new LightingSettings.Weather { midday = day, afternoon = day, night = night },
+            new LightingSettings.Weather { midday = overcast, afternoon = overcast, night = night },
+        };
         lighting.timeOfDayCycle = Line(0f, 4f);
         lighting.sunDirectionCycle = Line(30f, 390f);
         lighting.shadowStrengthCycle = Line(1f, 1f);
@@ -169,7 +195,7 @@ public static class Scene
         game.mainEventSystem = Add<EventSystem>("EventSystem", r);
         game.ground = Add<Ground>("Ground", r);
         game.levelChunks = Add<PersistentLevelChunkPlacer>("LevelChunks", r);
-        game.levelChunks.difficulties.Add(new PersistentLevelChunkPlacer.Difficulty { length = 10, tags = new TagConditionsSerialized() });
+        game.levelChunks.difficulties.Add(new PersistentLevelChunkPlacer.Difficulty { length = 10, tags = Tag(1) });
         game.levelChunks.environmentTypes = new[]
         {
             new PersistentLevelChunkPlacer.EnvironmentType
@@ -261,9 +287,11 @@ public static class Scene
         // The character turntable and its menu.
         var table = game.characterTurnTable = Add<CharacterTurnTable>("TurnTable", r);
         typeof(CharacterTurnTable).GetField("m_distanceBetweenCharacters", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(table, 1.5f);
-        table.slicesAxis = Vector3.forward;
+        // The rows run along x and are seen from +z (the turntable puts its backing boxes and the
+        // locked offset on z and x); the sets view turns the camera a quarter round onto z.
+        table.slicesAxis = Vector3.right;
         table.setsAxis = Vector3.forward;
-        table.slicesCameraAxis = Vector3.forward;
+        table.slicesCameraAxis = Vector3.right;
         table.setsCameraAxis = Vector3.forward;
         table.cameraLookat = Vector3.up;
         table.arrowHeights = new[] { 0.5f, 1.3f, 1.8f };
@@ -295,7 +323,9 @@ public static class Scene
         launcher.finalCameraLookat = Obj("FinalCameraLookat", launcher.transform).transform;
         launcher.finalCameraLookat.localPosition = new Vector3(0f, 1f, 0f);
         var launcherObjects = Add<LauncherObjects>("LauncherObjects", launcher.transform);
-        launcherObjects.gameObject.AddComponent<Animator>().AddStateClip("Launcher", Clip(2f, Event(1f, "HitPlayer")));
+        var launcherAnimator = launcherObjects.gameObject.AddComponent<Animator>();
+        launcherAnimator.AddStateClip("Idle", Clip(1f));
+        launcherAnimator.AddStateClip("Launcher", Clip(2f, Event(1f, "HitPlayer")));
         foreach (var prize in new[] { "LauncherLegs", "LauncherBody", "LauncherHead" })
         {
             Obj(prize, launcherObjects.transform);
@@ -316,6 +346,8 @@ public static class Scene
         Button("Credits", settingsMenu.transform, Strings.Credits, () => game.IsViewingCredits = true);
         game.restorePurchasesButton = Button("Shadows", settingsMenu.transform, Strings.RestorePurchases, null);
         Button("Privacy", settingsMenu.transform, Strings.PrivacyPolicy, buttons.PrivacyPolicyPressed);
+        Button("Music", settingsMenu.transform, null, null).toggleInventoryItem = "MusicVolume";
+        Button("Sound", settingsMenu.transform, null, null).toggleInventoryItem = "SFXVolume";
         Button("Back", settingsMenu.transform, null, game.ExitSettings);
         var userId = Text("UserID", settingsMenu.transform, null);
         var languages = game.settingsLanguageCanvas = Obj("LanguageMenu", settings);

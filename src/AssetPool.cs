@@ -31,8 +31,8 @@ public class AssetPool : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns an active copy: an inactive one from the pool, reset to the asset's local placement,
-    /// or else a new one made under the pool.
+    /// Returns an inactive copy, which every caller places and then switches on: one from the pool,
+    /// reset to the asset's local placement, or else a new one made under the pool.
     /// </summary>
     public PoolableAsset InstantiateNewPoolableAsset()
     {
@@ -45,14 +45,13 @@ public class AssetPool : MonoBehaviour
                 child.localPosition = asset.transform.localPosition;
                 child.localRotation = asset.transform.localRotation;
                 child.localScale = asset.transform.localScale;
-                child.gameObject.SetActive(true);
                 return pooled;
             }
         }
         var copy = Instantiate(asset);
         copy.ownerPool = this;
         copy.transform.SetParent(transform, false);
-        copy.gameObject.SetActive(true);
+        copy.gameObject.SetActive(false);
         return copy;
     }
 }

@@ -115,6 +115,30 @@ public static class Leaderboards
 
 	public static void DownloadScores(int leaderboard, TimeScope timeScope, PlayerScope playerScope, int firstRank, int scoresToGrab, System.Action<ScoresRequest, PlayerScore[]> callback)
 	{
+		// The platform's kept scores fill the request and its array; Update polls them and calls
+		// back. The time scope is not kept by the platform, and other players count as friends in
+		// the friends scope.
+		var a = new ScoreRequestHandle { request = new ScoresRequest(), scoreData = new PlayerScore[scoresToGrab], callback = callback };
+		a.requestHandle = GCHandle.Alloc(a.request);
+		a.scoreDataHandle = GCHandle.Alloc(a.scoreData);
+		activeRequests.Add(a);
+		UnityEngine.Social.LoadScores(GetLeaderboardID(leaderboard), scores => {
+			int count = 0;
+			foreach (var score in scores)
+			{
+				bool isLocal = score.userID == UnityEngine.Social.localUser.id;
+				var playerScore = new PlayerScore { playerId = new FixedString(score.userID), displayName = new FixedString(score.userName), rank = score.rank, score = (int)score.value, isFriend = (byte)(playerScope == PlayerScope.Friends && !isLocal ? 1 : 0) };
+				if (isLocal)
+				{
+					a.request.localPlayerScore = playerScore;
+				}
+				if (score.rank >= firstRank && count < scoresToGrab)
+				{
+					a.scoreData[count++] = playerScore;
+				}
+			}
+			a.request.numScores = count;
+		});
     }
 
     public static void UnlockAchievement(Achievement achievement)

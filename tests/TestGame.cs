@@ -11,10 +11,13 @@ public class TestGame
     readonly StringWriter output = new StringWriter();
     readonly Commands commands;
 
-    public TestGame(bool leaveStartupCamera = true)
+    /// <summary>
+    /// Boots on a fresh PlayerPrefs file, or on the one at prefsPath.
+    /// </summary>
+    public TestGame(bool leaveStartupCamera = true, string prefsPath = null)
     {
         EngineHost.Reset();
-        EngineHost.PlayerPrefsPath = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".json");
+        EngineHost.PlayerPrefsPath = prefsPath ?? Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".json");
         Inventory.Instance.Reload();
         game = Scene.Build();
         commands = new Commands(output);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Animator: keeps the parameters set; a state or trigger with a clip in stateClips (a host hook) plays it, sending its events.
+// Stand-in for UnityEngine.Animator: keeps the parameters set; a state or trigger with a clip in stateClips (a host hook) plays it, sending its events; the first state added is the default, played on enable.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,6 +8,7 @@ namespace UnityEngine
         public Dictionary<string, AnimationClip> stateClips = new Dictionary<string, AnimationClip>();
         private Dictionary<string, object> parameters = new Dictionary<string, object>();
         private AnimationClip playing;
+        private string defaultState;
         private float playStart, playedTo;
 
         public bool isInitialized
@@ -18,6 +19,15 @@ namespace UnityEngine
         public void AddStateClip(string name, AnimationClip clip)
         {
             stateClips[name] = clip;
+            defaultState = defaultState ?? name;
+        }
+
+        private void OnEnable()
+        {
+            if (defaultState != null)
+            {
+                Play(defaultState);
+            }
         }
 
         public void Play(string stateName)
