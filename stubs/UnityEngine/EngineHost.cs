@@ -97,6 +97,7 @@ namespace UnityEngine
                 }
             }
             Run("LateUpdate");
+            Render();
             for (int i = timedDestroys.Count - 1; i >= 0; i--)
             {
                 if (timedDestroys[i].Value <= Time.now)
@@ -151,6 +152,26 @@ namespace UnityEngine
                 }
             }
             return list;
+        }
+
+        // Each enabled camera, by depth, sends its render messages to the scripts on its object; nothing is drawn.
+        static void Render()
+        {
+            var cameras = LiveComponents().FindAll(c => c is Camera && c.started);
+            cameras.Sort((a, b) => ((Camera)a).depth.CompareTo(((Camera)b).depth));
+            foreach (var camera in cameras)
+            {
+                foreach (var message in new[] { "OnPreCull", "OnPreRender", "OnPostRender" })
+                {
+                    foreach (var c in camera.go.components.ToArray())
+                    {
+                        if (c.live && c.started)
+                        {
+                            Call(c, message);
+                        }
+                    }
+                }
+            }
         }
 
         static void Run(string message)
