@@ -162,6 +162,10 @@ public class Commands
                 output.WriteLine("button: " + button.name + (icon != null ? " (" + icon.Name + ")" : ""));
             }
         }
+        foreach (var car in UnityEngine.Object.FindObjectsOfType<Car>())
+        {
+            output.WriteLine("car: " + car.transform.position + (car.isOnMainRoad ? " main road" : car.hasDecidedToCrossCrossing ? " crossing" : ""));
+        }
     }
 
     void Prefs()

@@ -380,8 +380,16 @@ public static class Scene
         truckEvents.events[0].trigger.AddListener(truck.ExplodeCrate);
         truckEvents.events[1].trigger.AddListener(truck.AwardCoins);
         truck.gameObject.AddComponent<Animator>().AddStateClip("Delivery", Clip(3f, Event(1.5f, "TriggerEvent", "ExplodeCrate"), Event(2f, "TriggerEvent", "AwardCoins")));
+        truck.gameObject.SetActive(false); // off until a gift is opened: its OnEnable removes every car
 
         game.carsRoot = Obj("Cars", r).transform;
+        // A side-street car heading for the first crossing (z = 8); src has no car spawner.
+        var car = Obj("Car", game.carsRoot);
+        car.transform.position = new Vector3(-25.5f, 0f, 19f);
+        car.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+        car.AddComponent<Rigidbody>().mass = 1000f;
+        car.AddComponent<UnityStandardAssets.Vehicles.Car.CarController>();
+        car.AddComponent<Car>();
         game.preGamePlatform = Obj("PreGamePlatform", r);
         game.youDied = Obj("YouDied", r);
         game.skySphere = Obj("SkySphere", r).transform;

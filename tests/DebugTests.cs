@@ -38,6 +38,7 @@ public class DebugTests
     public void ForcedReviveOptionIsOfferedAndHomeRevives()
     {
         var test = new TestGame();
+        Inventory.Instance.TimeOfLastAdWatch.TimeSince = TimeSpan.Zero; // no video revive, which would hide the coins 1 time in 6
         try
         {
             test.Run("option ForceAlwaysShowReviveOption true", "option DistancePlus100", "key C", "frames 30", "hold 200", "frames 100");

@@ -136,18 +136,25 @@ public class RunTests
         Assert.True(tnt.hasSpawnedExplosionParticle);
     }
 
-    [Fact]
-    public void ACarHitReportedToTheCarKnocksThePlayerDown()
+    static GameObject AddCar(TestGame test, Vector3 position, float heading)
     {
-        var test = new TestGame();
         var car = new GameObject("Car");
         car.SetActive(false);
         car.transform.SetParent(test.game.carsRoot, false);
-        car.transform.position = new Vector3(3f, 0f, -10f);
+        car.transform.position = position;
+        car.transform.rotation = Quaternion.Euler(0f, heading, 0f);
         car.AddComponent<Rigidbody>();
         car.AddComponent<CarController>();
         car.AddComponent<Car>();
         car.SetActive(true);
+        return car;
+    }
+
+    [Fact]
+    public void ACarHitReportedToTheCarKnocksThePlayerDown()
+    {
+        var test = new TestGame();
+        var car = AddCar(test, new Vector3(3f, 0f, -10f), 0f);
         test.Run("frames 10");
         Assert.True(car.transform.position.z > -10f);
 
@@ -156,5 +163,43 @@ public class RunTests
 
         Assert.Equal(BiPed.DeathType.HitByCar, BiPed.Instance.deathType);
         Assert.Equal(1, Inventory.Instance.GetItem("DeathCount_HitByCar").Value);
+    }
+
+    [Fact]
+    public void ACarWaitsAtTheCrossingWhileThePlayersFeetAreOnItForItsTimeOnly()
+    {
+        var test = new TestGame();
+        for (int step = 0; step < 10 && !BiPed.Instance.AreFeetWithinRegion(6f, 10f); step++)
+        {
+            Step();
+        }
+        Car.RemoveAllCars();
+        var car = AddCar(test, new Vector3(-5f, 0f, 8f), 90f).GetComponent<Car>();
+        car.stopAtCrossingForPlayerForTime = 1f;
+        test.Run("frames 50");
+        Assert.False(car.hasDecidedToCrossCrossing);
+        Assert.True(car.transform.position.x < -4.5f);
+        test.Run("frames 60");
+        Assert.True(car.hasDecidedToCrossCrossing);
+    }
+
+    [Fact]
+    public void NewBestShowsOnlyWhenASavedBestIsBeaten()
+    {
+        var test = new TestGame();
+        test.Run("option DistancePlus100", "frames 60");
+        Step();
+        Step();
+        test.Run("hold 200", "frames 300");
+        Assert.True(Inventory.Instance.BestScore.Value > 0);
+        Assert.DoesNotContain("text: New best!", test.Run("show"));
+
+        test.Run("click Play", "frames 60");
+        for (int step = 0; step < 10 && !Score.Instance.isNewBest; step++)
+        {
+            Step();
+        }
+        test.Run("hold 200", "frames 60");
+        Assert.Contains("text: New best!", test.Run("show"));
     }
 }

@@ -107,6 +107,7 @@ public class ServicesTests
     {
         var test = NewGame();
         test.Run("key C");
+        inventory.TimeOfLastAdWatch.TimeSince = TimeSpan.Zero; // no video revive, which would hide the coins 1 time in 6
         DebugOptions.ForceAlwaysShowReviveOption = true;
         try
         {

@@ -17,6 +17,8 @@ public class TestGame
     public TestGame(bool leaveStartupCamera = true, string prefsPath = null)
     {
         EngineHost.Reset();
+        // Random is static: seed it so a test draws the same values whichever tests ran before.
+        UnityEngine.Random.InitState(1);
         EngineHost.PlayerPrefsPath = prefsPath ?? Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".json");
         Inventory.Instance.Reload();
         game = Scene.Build();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rigidbody: keeps its pose (the transform's), velocities and settings; forces change velocity only, the body does not move by itself.
+// Stand-in for UnityEngine.Rigidbody: keeps its pose (the transform's), velocities and settings; forces change velocity, and each fixed step a non-kinematic body moves by its velocities (no gravity, collisions or joints).
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -25,6 +25,29 @@ namespace UnityEngine
         {
             get { return transform.rotation; }
             set { transform.rotation = value; }
+        }
+
+        // No gravity: without joints the bodies that only joints hold up (head, limbs) would fall forever.
+        private void FixedUpdate()
+        {
+            if (isKinematic)
+            {
+                return;
+            }
+            float dt = Time.fixedDeltaTime;
+            velocity *= Mathf.Clamp01(1f - drag * dt);
+            angularVelocity *= Mathf.Clamp01(1f - angularDrag * dt);
+            float speed = angularVelocity.magnitude;
+            if (speed > maxAngularVelocity)
+            {
+                angularVelocity *= maxAngularVelocity / speed;
+                speed = maxAngularVelocity;
+            }
+            position += velocity * dt;
+            if (speed > 0f)
+            {
+                rotation = Quaternion.AngleAxis(speed * dt * Mathf.Rad2Deg, angularVelocity / speed) * rotation;
+            }
         }
 
         public void MovePosition(Vector3 position) { this.position = position; }

@@ -1,4 +1,4 @@
-// Stand-in for the Standard Assets car controller (game's variant): drives the car's body along its heading.
+// Stand-in for the Standard Assets car controller (game's variant): drives the car's body along its heading (the body's velocity moves it).
 using UnityEngine;
 
 namespace UnityStandardAssets.Vehicles.Car
@@ -44,7 +44,7 @@ namespace UnityStandardAssets.Vehicles.Car
             forward = Quaternion.AngleAxis(yaw, Vector3.up) * forward;
 
             body.velocity = forward * speed;
-            transform.position += body.velocity * dt;
+            body.angularVelocity = Vector3.zero; // the wheels keep it flat on the road; steering turns it above
         }
     }
 }
