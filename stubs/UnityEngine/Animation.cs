@@ -6,14 +6,13 @@ namespace UnityEngine
     public class Animation : Behaviour
     {
         private Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip>();
-        private AnimationClip playing;
-        private float playStart, playedTo;
+        private readonly ClipPlayback playback = new ClipPlayback();
 
         public AnimationClip clip { get; set; }
 
         public bool isPlaying
         {
-            get { return playing != null; }
+            get { return playback.playing != null; }
         }
 
         public void AddClip(AnimationClip clip, string newName)
@@ -34,7 +33,7 @@ namespace UnityEngine
 
         public void Stop()
         {
-            playing = null;
+            playback.playing = null;
         }
 
         private bool Begin(AnimationClip c)
@@ -43,26 +42,13 @@ namespace UnityEngine
             {
                 return false;
             }
-            playing = c;
-            playStart = Time.time;
-            playedTo = -1f;
+            playback.Begin(c);
             return true;
         }
 
         private void Update()
         {
-            var c = playing;
-            if (c == null)
-            {
-                return;
-            }
-            float t = Time.time - playStart, from = playedTo;
-            playedTo = t;
-            if (t >= c.length)
-            {
-                playing = null;
-            }
-            c.SendEvents(this, from, t);
+            playback.Advance(this);
         }
     }
 }

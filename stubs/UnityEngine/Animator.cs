@@ -7,9 +7,8 @@ namespace UnityEngine
     {
         public Dictionary<string, AnimationClip> stateClips = new Dictionary<string, AnimationClip>();
         private Dictionary<string, object> parameters = new Dictionary<string, object>();
-        private AnimationClip playing;
+        private readonly ClipPlayback playback = new ClipPlayback();
         private string defaultState;
-        private float playStart, playedTo;
 
         public bool isInitialized
         {
@@ -35,9 +34,7 @@ namespace UnityEngine
             AnimationClip c;
             if (stateClips.TryGetValue(stateName, out c) && c != null)
             {
-                playing = c;
-                playStart = Time.time;
-                playedTo = -1f;
+                playback.Begin(c);
             }
         }
 
@@ -48,33 +45,11 @@ namespace UnityEngine
         }
 
         public void ResetTrigger(string name) { parameters[name] = false; }
-        public void SetBool(string name, bool value) { parameters[name] = value; }
         public void SetInteger(string name, int value) { parameters[name] = value; }
-        public void SetFloat(string name, float value) { parameters[name] = value; }
-        public bool GetBool(string name) { return Get<bool>(name); }
-        public int GetInteger(string name) { return Get<int>(name); }
-        public float GetFloat(string name) { return Get<float>(name); }
-
-        private T Get<T>(string name)
-        {
-            object v;
-            return parameters.TryGetValue(name, out v) && v is T t ? t : default(T);
-        }
 
         private void Update()
         {
-            var c = playing;
-            if (c == null)
-            {
-                return;
-            }
-            float t = Time.time - playStart, from = playedTo;
-            playedTo = t;
-            if (t >= c.length)
-            {
-                playing = null;
-            }
-            c.SendEvents(this, from, t);
+            playback.Advance(this);
         }
     }
 }
