@@ -166,6 +166,34 @@ public class Commands
         {
             output.WriteLine("car: " + car.transform.position + (car.isOnMainRoad ? " main road" : car.hasDecidedToCrossCrossing ? " crossing" : ""));
         }
+        var legs = BiPed.Instance;
+        if (legs != null && legs.HasFeet && !legs.hasFallenOver && Game.Instance.IsInGameplay)
+        {
+            ShowPavement(legs.backFoot.solePos.z, legs.inFrontFoot.solePos.z);
+        }
+    }
+
+    /// <summary>
+    /// The feet's sole z, back then front, and from the crack just behind the back foot the next
+    /// cracks' hole (minPos to maxPos) with the marks drawn on them.
+    /// </summary>
+    void ShowPavement(float back, float front)
+    {
+        output.WriteLine("feet: " + Z(back) + " " + Z(front));
+        var ground = Ground.Instance;
+        var crack = ground.FurthestCrackBeforePosition(back) ?? ground.crackListSentinel.next;
+        for (int i = 0; i < 6 && crack != ground.crackListSentinel; i++, crack = crack.next)
+        {
+            output.WriteLine("crack: " + Z(crack.minPos) + " to " + Z(crack.maxPos)
+                + (crack.hasCoin ? crack.isCoinBag ? " coin bag" : " coin" : "")
+                + (crack.isFilledIn ? " filled in" : crack.isCrackExplosive ? " TNT" : "")
+                + (crack.isSpeedupCrack && crack.collectedSpeedupAtTime < 0 ? " speed-up" : ""));
+        }
+    }
+
+    static string Z(float z)
+    {
+        return z.ToString("0.00", CultureInfo.InvariantCulture);
     }
 
     void Prefs()

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityStandardAssets.Vehicles.Car;
 using Xunit;
@@ -62,7 +63,11 @@ public class RunTests
         Assert.True(legs.backFoot.solePos.z > start);
         Assert.True(Inventory.Instance.DistanceReached.Value >= 1);
         Assert.Contains("DistanceReached = ", test.Run("prefs"));
-        Assert.Contains("text: Tap to take a step", test.Run("show"));
+        var shown = test.Run("show");
+        Assert.Contains("text: Tap to take a step", shown);
+        Assert.Contains(string.Format(CultureInfo.InvariantCulture, "feet: {0:0.00} {1:0.00}", legs.backFoot.solePos.z, legs.inFrontFoot.solePos.z), shown);
+        var ahead = Ground.Instance.ClosestCrackAfterPosition(legs.inFrontFoot.solePos.z);
+        Assert.Contains(string.Format(CultureInfo.InvariantCulture, "crack: {0:0.00} to {1:0.00}", ahead.minPos, ahead.maxPos), shown);
     }
 
     [Fact]
