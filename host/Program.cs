@@ -14,6 +14,11 @@ public static class Program
         {
             EngineHost.PlayerPrefsPath = prefs;
         }
+        var scores = Environment.GetEnvironmentVariable("GAME_SCORES");
+        if (!string.IsNullOrEmpty(scores))
+        {
+            EngineHost.ScoresPath = scores;
+        }
         Scene.Build();
         var commands = new Commands(Console.Out);
         string line;

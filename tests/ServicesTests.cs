@@ -9,10 +9,10 @@ public class ServicesTests
     static Inventory inventory { get { return Inventory.Instance; } }
 
     // Inventory outlives a test, and registers its premium products with the store only once.
-    static TestGame NewGame()
+    static TestGame NewGame(string scoresPath = null)
     {
         inventory.premiumItems.Clear();
-        return new TestGame();
+        return new TestGame(scoresPath: scoresPath);
     }
 
     // Past the tutorial, one step, then the game's own stretch death, and on to the end menu.
@@ -227,9 +227,9 @@ public class ServicesTests
     public void ScoresGoToTheSocialPlatformAndAKeptBetterScoreBringsAGhost()
     {
         var board = Leaderboards.GetLeaderboardID(Leaderboards.DistanceReached);
-        // Far along, so the kept score brings no ghost into other tests' runs.
-        Social.KeepScore(board, "friend", "Robin", 610);
-        var test = NewGame();
+        var scores = Path.Combine(Path.GetTempPath(), "scores-" + Guid.NewGuid() + ".json");
+        File.WriteAllText(scores, "[{\"board\": \"" + board + "\", \"userID\": \"friend\", \"userName\": \"Robin\", \"value\": 610}]");
+        var test = NewGame(scores);
         inventory.DistanceReached.Value = 500;
         Died(test);
         Assert.True(Leaderboards.IsAuthenticated);

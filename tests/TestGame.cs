@@ -12,14 +12,16 @@ public class TestGame
     readonly Commands commands;
 
     /// <summary>
-    /// Boots on a fresh PlayerPrefs file, or on the one at prefsPath.
+    /// Boots on a fresh PlayerPrefs file, or on the one at prefsPath, and on a fresh leaderboards
+    /// file, or on the one at scoresPath.
     /// </summary>
-    public TestGame(bool leaveStartupCamera = true, string prefsPath = null)
+    public TestGame(bool leaveStartupCamera = true, string prefsPath = null, string scoresPath = null)
     {
         EngineHost.Reset();
         // Random is static: seed it so a test draws the same values whichever tests ran before.
         UnityEngine.Random.InitState(1);
         EngineHost.PlayerPrefsPath = prefsPath ?? Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".json");
+        EngineHost.ScoresPath = scoresPath ?? Path.Combine(Path.GetTempPath(), "scores-" + Guid.NewGuid() + ".json");
         Inventory.Instance.Reload();
         game = Scene.Build();
         commands = new Commands(output);

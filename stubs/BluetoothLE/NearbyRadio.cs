@@ -1,4 +1,4 @@
-// Stand-in for the native Bluetooth LE plug-in: each program advertises its packet as a file in a shared folder and hears the packets others write there while it listens.
+// Stand-in for the native Bluetooth LE plug-in: each program advertises its last packet as a file in a shared folder until it ends, and hears each packet that others keep there once, until it is written again.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,7 +14,6 @@ namespace BluetoothLE
         public static string Folder = Path.Combine(Path.GetTempPath(), "nearby-radio");
 
         static readonly string id = Guid.NewGuid().ToString("N");
-        static readonly DateTime listeningSince = DateTime.UtcNow;
         static readonly Dictionary<string, DateTime> heard = new Dictionary<string, DateTime>();
 
         public static void AdvertiseData(IntPtr data, int numBytes)
@@ -33,7 +32,7 @@ namespace BluetoothLE
         }
 
         /// <summary>
-        /// Copies one packet that another program wrote since it was last heard; returns its length, or 0.
+        /// Copies one packet that another program advertises and that was not heard since it was written; returns its length, or 0.
         /// </summary>
         public static int GetNewData(IntPtr buffer, int maxBytes)
         {
@@ -44,7 +43,7 @@ namespace BluetoothLE
             foreach (var path in Directory.GetFiles(Folder, "*.packet"))
             {
                 var written = File.GetLastWriteTimeUtc(path);
-                if (Path.GetFileNameWithoutExtension(path) == id || written < listeningSince || (heard.TryGetValue(path, out var last) && last == written))
+                if (Path.GetFileNameWithoutExtension(path) == id || (heard.TryGetValue(path, out var last) && last == written))
                 {
                     continue;
                 }

@@ -23,6 +23,11 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         static string playerPrefsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GameStandIn", "PlayerPrefs.json");
 
+        /// <summary>
+        /// The file that the Social stand-in keeps every player's leaderboard entries in.
+        /// </summary>
+        public static string ScoresPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GameStandIn", "Scores.json");
+
         public static string ResourcesFolder { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static string PlayerPrefsPath

@@ -6,9 +6,7 @@ namespace UnityEngine
 {
     public static class Social
     {
-        private static readonly Local local = new Local();
-
-        public static ISocialPlatform Active { get; set; } = local;
+        public static ISocialPlatform Active { get; set; } = new Local();
 
         public static ILocalUser localUser { get { return Active.localUser; } }
 
@@ -25,11 +23,6 @@ namespace UnityEngine
         public static void LoadScores(string leaderboardID, Action<IScore[]> callback)
         {
             Active.LoadScores(leaderboardID, callback);
-        }
-
-        public static void KeepScore(string leaderboardId, string userId, string userName, long value)
-        {
-            local.KeepScore(leaderboardId, userId, userName, value);
         }
 
         public static void ShowAchievementsUI()

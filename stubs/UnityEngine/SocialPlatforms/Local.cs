@@ -1,6 +1,10 @@
-// Stand-in for UnityEngine.SocialPlatforms.Local: a social platform that keeps the scores and progress it is sent and answers from them.
+// Stand-in for UnityEngine.SocialPlatforms.Local: a social platform that keeps the progress it is sent, and every player's leaderboard entries in a file (EngineHost.ScoresPath), as a server would, and answers from them.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace UnityEngine.SocialPlatforms
 {
@@ -22,21 +26,47 @@ namespace UnityEngine.SocialPlatforms
 
         private class Score : IScore
         {
+            public string board { get; set; }
             public string userID { get; set; }
             public string userName { get; set; }
             public long value { get; set; }
+            [JsonIgnore]
             public int rank { get; set; }
         }
 
         private User user = new User();
-        private Dictionary<string, List<Score>> boards = new Dictionary<string, List<Score>>();
+        private Dictionary<string, List<Score>> boards;
+        private string boardsPath;
         private Dictionary<string, double> progress = new Dictionary<string, double>();
 
         public ILocalUser localUser { get { return user; } }
 
-        public void KeepScore(string leaderboardId, string userId, string userName, long value)
+        /// <summary>
+        /// The leaderboards kept in EngineHost.ScoresPath, read on first use and again when the path changes.
+        /// </summary>
+        private Dictionary<string, List<Score>> Boards
         {
-            if (!boards.TryGetValue(leaderboardId, out var scores))
+            get
+            {
+                if (boards == null || boardsPath != EngineHost.ScoresPath)
+                {
+                    boardsPath = EngineHost.ScoresPath;
+                    boards = new Dictionary<string, List<Score>>();
+                    if (File.Exists(boardsPath))
+                    {
+                        foreach (var entry in JsonSerializer.Deserialize<Score[]>(File.ReadAllText(boardsPath)))
+                        {
+                            KeepScore(entry.board, entry.userID, entry.userName, entry.value);
+                        }
+                    }
+                }
+                return boards;
+            }
+        }
+
+        private void KeepScore(string leaderboardId, string userId, string userName, long value)
+        {
+            if (!Boards.TryGetValue(leaderboardId, out var scores))
             {
                 scores = new List<Score>();
                 boards[leaderboardId] = scores;
@@ -44,7 +74,7 @@ namespace UnityEngine.SocialPlatforms
             var score = scores.Find(s => s.userID == userId);
             if (score == null)
             {
-                scores.Add(new Score { userID = userId, userName = userName, value = value });
+                scores.Add(new Score { board = leaderboardId, userID = userId, userName = userName, value = value });
             }
             else if (value > score.value)
             {
@@ -60,6 +90,8 @@ namespace UnityEngine.SocialPlatforms
         public void ReportScore(long score, string board, Action<bool> callback)
         {
             KeepScore(board, user.id, user.userName, score);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(boardsPath)));
+            File.WriteAllText(boardsPath, JsonSerializer.Serialize(boards.Values.SelectMany(scores => scores), new JsonSerializerOptions { WriteIndented = true }));
             Debug.Log("Social: score " + score + " reported to " + board);
             callback?.Invoke(true);
         }
@@ -73,7 +105,7 @@ namespace UnityEngine.SocialPlatforms
 
         public void LoadScores(string leaderboardID, Action<IScore[]> callback)
         {
-            boards.TryGetValue(leaderboardID, out var scores);
+            Boards.TryGetValue(leaderboardID, out var scores);
             callback(scores == null ? new IScore[0] : scores.ToArray());
         }
 
@@ -85,6 +117,10 @@ namespace UnityEngine.SocialPlatforms
         public void ShowLeaderboardUI()
         {
             Debug.Log("Social: leaderboards shown");
+            foreach (var board in Boards)
+            {
+                Debug.Log("Social: " + board.Key + ": " + string.Join(", ", board.Value.Select(score => score.rank + ". " + score.userName + " " + score.value)));
+            }
         }
     }
 }
