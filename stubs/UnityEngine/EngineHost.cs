@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -168,26 +169,32 @@ namespace UnityEngine
             {
                 foreach (var message in new[] { "OnPreCull", "OnPreRender", "OnPostRender" })
                 {
-                    foreach (var c in camera.go.components.ToArray())
-                    {
-                        if (c.live && c.started)
-                        {
-                            Call(c, message);
-                        }
-                    }
+                    Run(camera.go.components.ToArray(), message);
                 }
             }
         }
 
         static void Run(string message)
         {
-            foreach (var c in LiveComponents())
+            Run(LiveComponents(), message);
+        }
+
+        static void Run(IEnumerable<Component> components, string message)
+        {
+            foreach (var c in components)
             {
                 if (c.live && c.started)
                 {
                     Call(c, message);
                 }
             }
+        }
+
+        // Writes value to path as indented JSON, making its folder if needed.
+        internal static void SaveJson<T>(string path, T value)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+            File.WriteAllText(path, JsonSerializer.Serialize(value, new JsonSerializerOptions { WriteIndented = true }));
         }
 
         internal static void RefreshTree(GameObject g)

@@ -80,9 +80,7 @@ namespace UnityEngine
 
         public static void Save()
         {
-            var path = EngineHost.PlayerPrefsPath;
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
-            File.WriteAllText(path, JsonSerializer.Serialize(Data, new JsonSerializerOptions { WriteIndented = true }));
+            EngineHost.SaveJson(EngineHost.PlayerPrefsPath, Data);
         }
 
         internal static void Unload()

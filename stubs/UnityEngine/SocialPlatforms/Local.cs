@@ -90,8 +90,7 @@ namespace UnityEngine.SocialPlatforms
         public void ReportScore(long score, string board, Action<bool> callback)
         {
             KeepScore(board, user.id, user.userName, score);
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(boardsPath)));
-            File.WriteAllText(boardsPath, JsonSerializer.Serialize(boards.Values.SelectMany(scores => scores), new JsonSerializerOptions { WriteIndented = true }));
+            EngineHost.SaveJson(boardsPath, boards.Values.SelectMany(scores => scores).ToList());
             Debug.Log("Social: score " + score + " reported to " + board);
             callback?.Invoke(true);
         }
