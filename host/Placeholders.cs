@@ -99,7 +99,6 @@ public static class Placeholders
         var loader = Scene.Add<TaggedAssetLoader>("CheckpointLoader", root.transform);
         loader.transform.localPosition = new Vector3(0f, 0f, PersistentLevelChunkPlacer.LengthPerChunk);
         loader.tags = Scene.Tag(3);
-        Scene.Obj("Spot", loader.transform);
         EngineHost.RegisterResource("Checkpoints/Checkpoint", Checkpoint());
         return root;
     }

@@ -475,9 +475,7 @@ public class BiPed : CharacterSlice {
 						pos.x = 0f;
 						avg += pos;
 					}
-					// Only z is divided; x is already zero, and y holds 0.0625 times the foot
-					// count, e.g. 0.125 for two feet.
-					avg.z /= feet.Length;
+					avg /= feet.Length;
 				}
 			}
 			return avg;

@@ -51,7 +51,7 @@ public class Car : MonoBehaviour {
     private void OnEnable() {
         stuckBehindCar = null;
         didHitPlayer = false;
-        didKillPlayer = true;
+        didKillPlayer = false;
         hasDecidedToCrossCrossing = false;
         wasMoving = false;
 

@@ -1524,7 +1524,7 @@ public class CharacterTurnTable : MonoBehaviour
                     if ((gend == 1 && female < 0.15f) || (gend == 0 && female > 0.85f))
                         allow2 = false;
                     CharacterSlice slice = GetSliceBySelectedIndex(sliceTypeIndex, visibleIndex, gend != 0, allow2);
-                    if (allow2)
+                    if (allow2 && slice != null)
                     {
                         float eypos = 0f;
                         if (!directFromSelection || !alwaysAccept)
@@ -1663,7 +1663,7 @@ public class CharacterTurnTable : MonoBehaviour
                         float cxsMin = (listCap + 0.5f) * distanceBetweenCharacters;
                         float cxsMax = (listCap - 0.5f) * distanceBetweenCharacters;
 
-                        if (nvcx >= cxsMin && nvcx <= cxsMax)
+                        if (nvcx <= cxsMin && nvcx >= cxsMax)
                         {
                             fontBlock = slice.backingBarColorBlock;
                         }
@@ -1759,11 +1759,11 @@ public class CharacterTurnTable : MonoBehaviour
                 if (cp.translatedPurchaseDescriptionKey.StringIndex >= 0 && allAreAtSameSelection && comboIndex > 0)
                 {
                     shownPurchasableDescriptionFont.translationKey = cp.translatedPurchaseDescriptionKey;
-                    shownPurchasableSliceTypesFont.gameObject.SetActive(true);
+                    shownPurchasableDescriptionFont.gameObject.SetActive(true);
                 }
                 else
                 {
-                    shownPurchasableSliceTypesFont.gameObject.SetActive(false);
+                    shownPurchasableDescriptionFont.gameObject.SetActive(false);
                     shownPurchasableDescriptionFont.translationKey = TranslationReference.Empty;
                 }
 

@@ -39,9 +39,8 @@ public class CreateJoint : MonoBehaviour {
 			SoftJointLimit lowLim=new SoftJointLimit();
 			highLim.limit=50;
 			lowLim.limit=-50;
-			// The limits are assigned crosswise, so low gets +50 and high gets -50.
-			m_joint.lowAngularXLimit=highLim;
-			m_joint.highAngularXLimit=lowLim;
+			m_joint.lowAngularXLimit=lowLim;
+			m_joint.highAngularXLimit=highLim;
 		}
 	}
 	

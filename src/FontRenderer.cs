@@ -211,10 +211,9 @@ public class FontRenderer : MonoBehaviour, ILayoutElement {
 					return LayoutGlyphsInternal(glyphs, words, float.MaxValue, out lines, out forcedLineBreaks);
 				}
 			}
-			// Despite the name, this ends as the index of the last word found on a line below the
-			// first, which is then treated as the split point between the two lines.
+			// The index of the first word on the second line, the split point between the two lines.
 			int onePastLastWordLastLine = 0;
-			for (int i = 0; i < words.Count; i++) {
+			for (int i = words.Count - 1; i >= 0; i--) {
 				if (words[i].onLine > 0) {
 					onePastLastWordLastLine = i;
 				}
@@ -247,7 +246,7 @@ public class FontRenderer : MonoBehaviour, ILayoutElement {
 					modifyingWord.forceLineBreaks = 1;
 					words[bestSplitPoint-1] = modifyingWord;
 					firstAttempt = LayoutGlyphsInternal(glyphs, words, maxPossibleLineLength, out lines, out forcedLineBreaks);
-					modifyingWord = words[bestSplitPoint];
+					modifyingWord = words[bestSplitPoint-1];
 					modifyingWord.forceLineBreaks = 0;
 					words[bestSplitPoint-1] = modifyingWord;
 				}
@@ -469,7 +468,7 @@ public class FontRenderer : MonoBehaviour, ILayoutElement {
 							scaleFactor.x *= xScaleAnimateIn.Evaluate(timeIn) * xScaleAnimateIn.Evaluate(totalAnimationLength - timeOut);
 						}
 						if (Utils.GetAnimationCurveLength(yScaleAnimateIn) > 0) {
-							scaleFactor.y *= yScaleAnimateIn.Evaluate(timeIn) * xScaleAnimateIn.Evaluate(totalAnimationLength - timeOut);
+							scaleFactor.y *= yScaleAnimateIn.Evaluate(timeIn) * yScaleAnimateIn.Evaluate(totalAnimationLength - timeOut);
 						}
 					}
 					// Scaling around the mesh centre offset keeps a letter roughly in place while
@@ -645,9 +644,9 @@ public class FontRenderer : MonoBehaviour, ILayoutElement {
 					if (start == i) {
 						scalePropertyStack.Add(1);
 					} else {
-						// Tag values are parsed with the current culture, and a malformed value
-						// throws out of this method.
-						scalePropertyStack.Add(float.Parse(textToShow.Substring(start, i-start)));
+						// Tag values are written with a point, whatever the device's culture, and a
+						// malformed value throws out of this method.
+						scalePropertyStack.Add(float.Parse(textToShow.Substring(start, i-start), System.Globalization.CultureInfo.InvariantCulture));
 					}
 					continue;
 				}

@@ -661,7 +661,7 @@ public class Foot
 						expectedLandingSolePosition = landingTransform.solePos;
 						expectedLandingRotation = landingTransform.rotation;
 
-						if (shouldLandAtSamePositionAsOtherFoot)
+						if (shouldLandAtSamePositionAsOtherFoot && landingTransform.position.z != originalWorkingBasePosition.z)
 						{
 							// Rescales z velocity so the predicted travel ends at the other foot's
 							// z, then predicts again with the new speed.

@@ -82,6 +82,9 @@ public class FrameAnimatedMesh : MonoBehaviour
 
 	public bool HasFrame(string name)
 	{
+		if (frames == null)
+			return false;
+
 		foreach (var frame in frames)
 		{
 			if (frame.name == name)

@@ -104,10 +104,10 @@ public class LagToTransform : MonoBehaviour
 
         m_positionVel = rotation * m_positionVel;
 
-        m_lastSetRotation = m_lastSetRotation * rotation;
-        m_currRotation = m_currRotation * rotation;
-        m_prevRotation = m_prevRotation * rotation;
-        transform.rotation = transform.rotation * rotation;
+        m_lastSetRotation = rotation * m_lastSetRotation;
+        m_currRotation = rotation * m_currRotation;
+        m_prevRotation = rotation * m_prevRotation;
+        transform.rotation = rotation * transform.rotation;
 
         m_angularVelocity = rotation * m_angularVelocity;
     }

@@ -248,6 +248,8 @@ public class MainCamera : MonoBehaviour {
 					cameraShakers.RemoveAt (i);
 					continue;
 				}
+				if (Game.unscaledTime < cameraShake.startTime)
+					continue;
 
 				float radius = Mathf.Lerp (cameraShake.startRadius, cameraShake.endRadius, Mathf.InverseLerp (cameraShake.startTime, cameraShake.endTime, Game.unscaledTime));
 				shakeOffset += Random.insideUnitCircle * radius;

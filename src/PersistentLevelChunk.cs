@@ -389,9 +389,9 @@ public class PersistentLevelChunk
 				var loader = creationData.assetLoader;
 				var transformChild = (currentChild < loadGroup.childCount) ? loadGroup.GetChild(currentChild) : null;
 
-				// transformChild is null when the loader has no placeholder children, yet it is
-				// used right away.
-				var positioning = transformChild.GetLocalTransformMatrix();
+				// transformChild is null when the loader has no placeholder children; the child then
+				// stands where the loader does.
+				var positioning = transformChild != null ? transformChild.GetLocalTransformMatrix() : Matrix4x4.identity;
 
 				var childGenerationState = loader.GetSpawnState(rand);
 

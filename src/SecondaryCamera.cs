@@ -88,6 +88,13 @@ public class SecondaryCamera : MonoBehaviour
         isSupported = true;
     }
 
+    private void OnDestroy()
+    {
+        DestroyImmediate(m_VignetteMaterial);
+        DestroyImmediate(m_SeparableBlurMaterial);
+        DestroyImmediate(m_ChromAberrationMaterial);
+    }
+
     protected bool CheckSupport()
     {
         return this.CheckSupport(false);

@@ -152,6 +152,7 @@ public class TaggedAssetLoader : RandomisedLevelComponent
 				// and restriction bookkeeping do not depend on chanceOfNothing.
 				if(nextAssetToSpawn == null || (nextAssetSpawnState.spawn == false && forceOnChild != currentlySpawningChild))
 				{
+					nextAssetToSpawn = null;
 					currentlySpawningChild ++;
 					continue;
 				}

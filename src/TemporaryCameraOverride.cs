@@ -38,7 +38,6 @@ public class TemporaryCameraOverride : MonoBehaviour {
 				// Force a single "move" instant so that if desired - there is no move from last camera state.
 				if(desiredState.drag > 0)
 					desiredState.drag = 0;
-				makeNextFrameInstant = false;
 			}
 			
 			if(shakeMagnitude > 0)
@@ -107,8 +106,11 @@ public class TemporaryCameraOverride : MonoBehaviour {
 		if(MainCamera.s_Instance != null)
 		{
 			// Written again after Update so the override reflects transform changes made during
-			// the frame.
+			// the frame, keeping the snap that Update chose.
 			MainCamera.overrideCameraState = cameraState;
+			if(makeNextFrameInstant && MainCamera.overrideCameraState.drag > 0)
+				MainCamera.overrideCameraState.drag = 0;
+			makeNextFrameInstant = false;
 		} // MainCamera not null
 	}
 }

@@ -46,7 +46,7 @@ public class UICamera : MonoBehaviour
 
     void OnDisable()
     {
-        _instance = this;
+        _instance = null;
     }
 
     /// <summary>

@@ -98,6 +98,37 @@ public class MenuTests
     }
 
     [Fact]
+    public void SetsModeNearTheListEndSkipsTheHiddenCharacterAndTurnsTheCameraAboutTheWorldUp()
+    {
+        var test = DeadAtTheMenu();
+        var table = CharacterTurnTable.Instance;
+        test.Run("click CharacterSelect", "frames 120");
+
+        var log = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(log);
+        try
+        {
+            table.selectionType = CharacterTurnTable.SelectionType.Set;
+            test.Run("frames 60", "tap 900 1000", "frames 90", "tap 900 1000", "frames 90");
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.DoesNotContain("Exception", log.ToString());
+        Assert.False(table.isMostlySlicesSelect);
+        Assert.Equal("Moss", RowCharacter(0));
+        Assert.Equal("Moss", RowCharacter(2));
+
+        var lag = MainCamera.Instance.GetComponent<LagToTransform>();
+        lag.transform.rotation = Quaternion.Euler(30f, 0f, 0f);
+        var turn = Quaternion.Euler(0f, 90f, 0f);
+        lag.RotateAroundPoint(turn, Vector3.zero);
+        Assert.True((turn * (Quaternion.Euler(30f, 0f, 0f) * Vector3.forward) - lag.transform.forward).magnitude < 0.001f);
+    }
+
+    [Fact]
     public void MenusOpenOnlyAfterADeathAndPauseOnlyDuringARun()
     {
         var test = new TestGame();

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -43,5 +44,26 @@ public class TextTests
         test.Run("frames 2");
         Assert.Equal(44f, text.preferredWidth, 3);
         Assert.Equal(30f, text.preferredHeight, 3);
+
+        // A second line of 64 against a first of 80 is long enough to be left as it wraps.
+        text.SetActualText("aaaa aaaa b cc cc ccc");
+        text.maxWidth = 90;
+        test.Run("frames 2");
+        Assert.Equal(80f, text.preferredWidth, 3);
+        Assert.Equal(20f, text.preferredHeight, 3);
+
+        // A scale tag reads the same where the culture writes decimals with a comma.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            text.SetActualText("<scale=0.5>aaaa</scale>");
+            test.Run("frames 2");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Equal(16f, text.preferredWidth, 3);
     }
 }
