@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -104,19 +103,9 @@ public class MenuTests
         var table = CharacterTurnTable.Instance;
         test.Run("click CharacterSelect", "frames 120");
 
-        var log = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(log);
-        try
-        {
-            table.selectionType = CharacterTurnTable.SelectionType.Set;
-            test.Run("frames 60", "tap 900 1000", "frames 90", "tap 900 1000", "frames 90");
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        Assert.DoesNotContain("Exception", log.ToString());
+        table.selectionType = CharacterTurnTable.SelectionType.Set;
+        var log = test.RunLogged("frames 60", "tap 900 1000", "frames 90", "tap 900 1000", "frames 90");
+        Assert.DoesNotContain("Exception", log);
         Assert.False(table.isMostlySlicesSelect);
         Assert.Equal("Moss", RowCharacter(0));
         Assert.Equal("Moss", RowCharacter(2));
@@ -180,18 +169,7 @@ public class MenuTests
     public void EscapePausesAndResumesARunAndQuitsBeforeTheFirstStep()
     {
         var test = new TestGame();
-        var log = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(log);
-        try
-        {
-            test.Run("key Escape");
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        Assert.Contains("Android: moveTaskToBack", log.ToString());
+        Assert.Contains("Android: moveTaskToBack", test.RunLogged("key Escape"));
         Assert.False(test.game.IsPaused);
 
         test.Run("hold 20", "frames 10", "key Escape", "frames 10");

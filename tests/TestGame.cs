@@ -44,4 +44,23 @@ public class TestGame
         }
         return output.ToString();
     }
+
+    /// <summary>
+    /// Runs the commands and returns what the game logged to the console meanwhile.
+    /// </summary>
+    public string RunLogged(params string[] lines)
+    {
+        var log = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(log);
+        try
+        {
+            Run(lines);
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return log.ToString();
+    }
 }
