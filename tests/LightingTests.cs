@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -12,14 +13,24 @@ public class LightingTests
     [Fact]
     public void TheLightFollowsTheTimeOfDay()
     {
-        var test = new TestGame();
-        var midday = Light(test.Run("show"));
-        Assert.Equal(1f, LightingSettings.mainLight.intensity);
+        // The weather clock starts from the time played so far: let the game's clock follow its
+        // frames, as in its slow-motion debug, so a busy machine's boot adds nothing to it.
+        UnbiasedTime.overrideTime = DateTime.Now;
+        try
+        {
+            var test = new TestGame();
+            var midday = Light(test.Run("show"));
+            Assert.Equal(1f, LightingSettings.mainLight.intensity);
 
-        // W runs the weather clock ten times as fast: 360 frames make half of a two-minute day.
-        test.Run(Enumerable.Repeat("key W", 360).ToArray());
-        Assert.NotEqual(midday, Light(test.Run("show")));
-        Assert.InRange(LightingSettings.mainLight.intensity, 0.3f, 0.5f);
+            // W runs the weather clock ten times as fast: 360 frames make half of a two-minute day.
+            test.Run(Enumerable.Repeat("key W", 360).ToArray());
+            Assert.NotEqual(midday, Light(test.Run("show")));
+            Assert.InRange(LightingSettings.mainLight.intensity, 0.3f, 0.5f);
+        }
+        finally
+        {
+            UnbiasedTime.overrideTime = default(DateTime);
+        }
     }
 
     [Fact]

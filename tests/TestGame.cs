@@ -20,6 +20,8 @@ public class TestGame
         EngineHost.Reset();
         // Random is static: seed it so a test draws the same values whichever tests ran before.
         UnityEngine.Random.InitState(1);
+        // BiPed keeps the corpse in a static: drop one left by the test before, as a new start would.
+        BiPed.ActiveDeadInstance = null;
         EngineHost.PlayerPrefsPath = prefsPath ?? Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".json");
         EngineHost.ScoresPath = scoresPath ?? Path.Combine(Path.GetTempPath(), "scores-" + Guid.NewGuid() + ".json");
         Inventory.Instance.Reload();

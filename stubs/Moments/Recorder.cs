@@ -80,7 +80,8 @@ namespace Moments
             saveProgress = 0f;
             int count = savedCount, w = savedWidth, h = savedHeight, delay = 100 / framePerSecond;
             string path = savePath;
-            saveTask = Task.Run(() => WriteGif(path, count, w, h, delay));
+            saveTask = new Task(() => WriteGif(path, count, w, h, delay));
+            saveTask.RunSynchronously();
         }
 
         public RenderTexture UpdateAndCaptureFrame(float unscaledDeltaTime, RenderTexture source)
@@ -164,7 +165,8 @@ namespace Moments
             }
         }
 
-        // Runs on a worker thread: the plain renderer draws nothing, so each frame is black.
+        // Written at once, so the next Update reports it saved however busy the machine is; the plain
+        // renderer draws nothing, so each frame is black.
         void WriteGif(string path, int count, int w, int h, int delay)
         {
             using (var image = new Image<Rgba32>(w, h, new Rgba32(0, 0, 0, 255)))

@@ -44,6 +44,8 @@ namespace UnityEngine
         internal static void Reset()
         {
             inFixedStep = false;
+            // The real clock runs on; game and fixed time start again from it, as on a new start.
+            now = fixedNow = unscaledNow;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;
         }
