@@ -237,11 +237,11 @@ public abstract class CharacterSlice
 	{
 		if (this.attachmentsToLoad == null && this.objectLoadOp != null && this.objectLoadOp.isDone)
 		{
-			GameObject gameObject = this.objectLoadOp.asset as GameObject;
-			if (gameObject != null)
+			GameObject modelPrefab = this.objectLoadOp.asset as GameObject;
+			if (modelPrefab != null)
 			{
 				this.attachmentsToLoad = new List<CharacterSlice.AttatchementToLoad>();
-				For.AllChildrenTransformsRecursiveContainer allChildrenTransformsRecursiveContainer = For.AllChildrenTransformsRecursive(gameObject.transform);
+				For.AllChildrenTransformsRecursiveContainer allChildrenTransformsRecursiveContainer = For.AllChildrenTransformsRecursive(modelPrefab.transform);
 				using (For.AllChildrenTransformsRecursiveContainer.Enumerator enumerator = allChildrenTransformsRecursiveContainer.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
@@ -249,21 +249,21 @@ public abstract class CharacterSlice
 						Transform transform = enumerator.Current;
 						if (transform.name.StartsWith("Attachment_"))
 						{
-							string text = transform.name.Substring("Attachment_".Length);
-							bool flag = false;
+							string attachmentName = transform.name.Substring("Attachment_".Length);
+							bool isAlreadyListed = false;
 							for (int i = 0; i < this.attachmentsToLoad.Count; i++)
 							{
-								if (this.attachmentsToLoad[i].name == text)
+								if (this.attachmentsToLoad[i].name == attachmentName)
 								{
-									flag = true;
+									isAlreadyListed = true;
 									break;
 								}
 							}
-							if (!flag)
+							if (!isAlreadyListed)
 							{
 								this.attachmentsToLoad.Add(new CharacterSlice.AttatchementToLoad
 								{
-									name = text
+									name = attachmentName
 								});
 							}
 						}
@@ -271,22 +271,22 @@ public abstract class CharacterSlice
 				}
 			}
 		}
-		bool flag2 = true;
+		bool allLoaded = true;
 		if (this.attachmentsToLoad != null)
 		{
 			for (int j = 0; j < this.attachmentsToLoad.Count; j++)
 			{
 				if (!this.attachmentsToLoad[j].CheckIsLoaded(this.properties.characterProperties.name))
 				{
-					flag2 = false;
+					allLoaded = false;
 				}
 			}
 		}
 		else
 		{
-			flag2 = false;
+			allLoaded = false;
 		}
-		return flag2;
+		return allLoaded;
 	}
 
 	/// <summary>
@@ -296,10 +296,10 @@ public abstract class CharacterSlice
 	/// </summary>
 	public bool AttemptCreation(Vector3 desiredPosition, Quaternion desiredRotation, Vector3 scale)
 	{
-		bool flag = true;
+		bool alreadyExisted = true;
 		if (this.gameObject == null)
 		{
-			flag = false;
+			alreadyExisted = false;
 			if (this.objectLoadOp == null)
 			{
 				string pathToModelFile = this.properties.GetPathToModelFile(this.beFemale);
@@ -310,17 +310,17 @@ public abstract class CharacterSlice
 			}
 			if (this.CheckModelAndAttachmentsAreLoaded())
 			{
-				GameObject gameObject = this.objectLoadOp.asset as GameObject;
+				GameObject modelPrefab = this.objectLoadOp.asset as GameObject;
 				this.gameObject = new GameObject(this.properties.characterProperties.name + "_" + this.properties.TypeName);
-				GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(gameObject);
-				gameObject2.name = this.properties.BaseBodyName;
+				GameObject model = (GameObject)UnityEngine.Object.Instantiate(modelPrefab);
+				model.name = this.properties.BaseBodyName;
 				// The root is placed at x = 0 before the scale is applied, so only y and z are
 				// scaled.
-				Utils.SetLocalXPosition(gameObject2.transform, 0f);
-				gameObject2.transform.localPosition = Vector3.Scale(gameObject2.transform.localPosition, scale);
+				Utils.SetLocalXPosition(model.transform, 0f);
+				model.transform.localPosition = Vector3.Scale(model.transform.localPosition, scale);
 				// The y and z scales are swapped when set on the transform.
-				gameObject2.transform.localScale = new Vector3(scale.x, scale.z, scale.y);
-				this.FlattenGameObjectHierarchy(gameObject2.transform, null);
+				model.transform.localScale = new Vector3(scale.x, scale.z, scale.y);
+				this.FlattenGameObjectHierarchy(model.transform, null);
 				// Extra joints are attached only after FlattenGameObjectHierarchy has registered
 				// every body, so FindBody can resolve a target anywhere in the slice.
 				for (int i = 0; i < this.bodies.Count; i++)
@@ -329,16 +329,16 @@ public abstract class CharacterSlice
 					for (int j = 0; j < characterRigidbody.extraJoints.Count; j++)
 					{
 						CharacterRigidbody.ExtraJoint extraJoint = characterRigidbody.extraJoints[j];
-						CharacterRigidbody characterRigidbody2 = this.FindBody(extraJoint.properties.name);
-						if (characterRigidbody2 != null)
+						CharacterRigidbody connectedBody = this.FindBody(extraJoint.properties.name);
+						if (connectedBody != null)
 						{
 							ConfigurableJoint configurableJoint = characterRigidbody.transform.gameObject.AddComponent<ConfigurableJoint>();
 							extraJoint.joint = configurableJoint;
 							// Both anchors are the same world point, the joint transform, so the
 							// joint starts with no offset.
 							configurableJoint.anchor = characterRigidbody.transform.InverseTransformPoint(extraJoint.jointTransform.position);
-							configurableJoint.connectedAnchor = characterRigidbody2.transform.InverseTransformPoint(extraJoint.jointTransform.position);
-							configurableJoint.connectedBody = characterRigidbody2.body;
+							configurableJoint.connectedAnchor = connectedBody.transform.InverseTransformPoint(extraJoint.jointTransform.position);
+							configurableJoint.connectedBody = connectedBody.body;
 							configurableJoint.autoConfigureConnectedAnchor = false;
 							configurableJoint.configuredInWorldSpace = false;
 							configurableJoint.axis = characterRigidbody.transform.InverseTransformDirection(extraJoint.jointTransform.TransformDirection(Vector3.right));
@@ -352,9 +352,9 @@ public abstract class CharacterSlice
 				}
 				for (int k = 0; k < this.bodies.Count; k++)
 				{
-					CharacterRigidbody characterRigidbody3 = this.bodies[k];
-					characterRigidbody3.transform.position = desiredPosition + desiredRotation * characterRigidbody3.initialPosition;
-					characterRigidbody3.transform.rotation = desiredRotation * characterRigidbody3.initialRotation;
+					CharacterRigidbody characterRigidbody = this.bodies[k];
+					characterRigidbody.transform.position = desiredPosition + desiredRotation * characterRigidbody.initialPosition;
+					characterRigidbody.transform.rotation = desiredRotation * characterRigidbody.initialRotation;
 				}
 				this.currentBasePosition = desiredPosition;
 				this.currentBaseRotation = desiredRotation;
@@ -376,11 +376,11 @@ public abstract class CharacterSlice
 						{
 							for (int n = 0; n < this.bodies.Count; n++)
 							{
-								CharacterRigidbody characterRigidbody4 = this.bodies[n];
-								CharacterRigidbody characterRigidbody5 = matchingSlice.bodies[m];
-								if (CharacterRigidbody.ShouldIgnoreCollision(characterRigidbody4, characterRigidbody5))
+								CharacterRigidbody thisBody = this.bodies[n];
+								CharacterRigidbody otherBody = matchingSlice.bodies[m];
+								if (CharacterRigidbody.ShouldIgnoreCollision(thisBody, otherBody))
 								{
-									CharacterRigidbody.IgnoreCollision(characterRigidbody4, characterRigidbody5);
+									CharacterRigidbody.IgnoreCollision(thisBody, otherBody);
 								}
 							}
 						}
@@ -391,33 +391,33 @@ public abstract class CharacterSlice
 		}
 		// Computed against the base from before this call, so on the frame the slice is built the
 		// offset is zero.
-		Vector3 vector = desiredPosition - this.currentBasePosition;
-		Quaternion b = Utils.RotationBetween(this.currentBaseRotation, desiredRotation);
-		float magnitude = vector.magnitude;
+		Vector3 positionOffset = desiredPosition - this.currentBasePosition;
+		Quaternion rotationOffset = Utils.RotationBetween(this.currentBaseRotation, desiredRotation);
+		float magnitude = positionOffset.magnitude;
 		if (this.gameObject != null && (this.biPed == null || !this.biPed.HasStartedStepping))
 		{
 			// Keeps 0.8 of the leftover offset per 60 Hz frame whatever the frame rate; at 30 fps
 			// that is 0.8^2 = 0.64 per frame.
-			float num = Mathf.Pow(0.8f, Time.deltaTime * 60f);
-			for (int num2 = 0; num2 < this.bodies.Count; num2++)
+			float keptFraction = Mathf.Pow(0.8f, Time.deltaTime * 60f);
+			for (int i = 0; i < this.bodies.Count; i++)
 			{
-				CharacterRigidbody characterRigidbody6 = this.bodies[num2];
-				if (characterRigidbody6.isKinematic)
+				CharacterRigidbody characterRigidbody = this.bodies[i];
+				if (characterRigidbody.isKinematic)
 				{
-					// How far the body sits from its rest pose; it decays by num and is carried
+					// How far the body sits from its rest pose; it decays by keptFraction and is carried
 					// over onto the new base.
-					Vector3 b2 = characterRigidbody6.body.position - (this.currentBasePosition + this.currentBaseRotation * characterRigidbody6.initialPosition);
-					Vector3 vector2 = desiredPosition + desiredRotation * characterRigidbody6.initialPosition + b2 * num;
-					Quaternion b3 = Utils.RotationBetween(this.currentBaseRotation * characterRigidbody6.initialRotation, characterRigidbody6.body.rotation);
-					Quaternion quaternion = desiredRotation * characterRigidbody6.initialRotation * Quaternion.Slerp(Quaternion.identity, b3, num);
-					characterRigidbody6.transform.position = vector2;
-					characterRigidbody6.transform.rotation = quaternion;
-					characterRigidbody6.body.MovePosition(vector2);
-					characterRigidbody6.body.MoveRotation(quaternion);
-					if (characterRigidbody6.IsFoot)
+					Vector3 offsetFromRest = characterRigidbody.body.position - (this.currentBasePosition + this.currentBaseRotation * characterRigidbody.initialPosition);
+					Vector3 newPosition = desiredPosition + desiredRotation * characterRigidbody.initialPosition + offsetFromRest * keptFraction;
+					Quaternion rotationFromRest = Utils.RotationBetween(this.currentBaseRotation * characterRigidbody.initialRotation, characterRigidbody.body.rotation);
+					Quaternion newRotation = desiredRotation * characterRigidbody.initialRotation * Quaternion.Slerp(Quaternion.identity, rotationFromRest, keptFraction);
+					characterRigidbody.transform.position = newPosition;
+					characterRigidbody.transform.rotation = newRotation;
+					characterRigidbody.body.MovePosition(newPosition);
+					characterRigidbody.body.MoveRotation(newRotation);
+					if (characterRigidbody.IsFoot)
 					{
-						characterRigidbody6.foot.__currentBasePosition = vector2;
-						characterRigidbody6.foot.__currentRotation = quaternion;
+						characterRigidbody.foot.__currentBasePosition = newPosition;
+						characterRigidbody.foot.__currentRotation = newRotation;
 					}
 				}
 				else if (magnitude > 0f)
@@ -426,13 +426,13 @@ public abstract class CharacterSlice
 					// 0.5^1 = half the move, 0.5 or more gives the full move.
 					float t = Mathf.InverseLerp(0.5f, 0f, magnitude);
 					float d = Mathf.Pow(0.5f, t);
-					characterRigidbody6.body.MovePosition(characterRigidbody6.body.position + vector * d);
+					characterRigidbody.body.MovePosition(characterRigidbody.body.position + positionOffset * d);
 				}
 			}
 		}
 		this.currentBasePosition = desiredPosition;
 		this.currentBaseRotation = desiredRotation;
-		return this.gameObject != null && !flag;
+		return this.gameObject != null && !alreadyExisted;
 	}
 
 	protected virtual void SliceCreated()
@@ -460,19 +460,19 @@ public abstract class CharacterSlice
 	{
 		currentTransform.gameObject.layer = ((!this.isBystander) ? Layers.Player.Index : Layers.PlayerBystander.Index);
 		Character.BodyProperties propertiesForBody = this.properties.GetPropertiesForBody(currentTransform.name, this.beFemale);
-		MeshRenderer component = currentTransform.GetComponent<MeshRenderer>();
-		FrameAnimatedMesh component2 = currentTransform.GetComponent<FrameAnimatedMesh>();
-		if (component)
+		MeshRenderer meshRenderer = currentTransform.GetComponent<MeshRenderer>();
+		FrameAnimatedMesh frameAnimatedMesh = currentTransform.GetComponent<FrameAnimatedMesh>();
+		if (meshRenderer)
 		{
-			this.renderers.Add(new CharacterSlice.CharacterMeshRenderer(component));
-			if (component.sharedMaterials.Length > 1)
+			this.renderers.Add(new CharacterSlice.CharacterMeshRenderer(meshRenderer));
+			if (meshRenderer.sharedMaterials.Length > 1)
 			{
 				Debug.Log(this.properties.characterProperties.name + "." + Utils.GetPath(currentTransform) + " is mesh with multiple materials");
 			}
 		}
-		if (component2)
+		if (frameAnimatedMesh)
 		{
-			this.frameAnimatedMeshes.Add(component2);
+			this.frameAnimatedMeshes.Add(frameAnimatedMesh);
 		}
 		if (propertiesForBody != null)
 		{
@@ -489,24 +489,24 @@ public abstract class CharacterSlice
 			// and ArmR in opposite directions.
 			if (name.StartsWith("Arm") && Quaternion.Angle(Quaternion.identity, characterRigidbody.transform.localRotation) < 1f)
 			{
-				float num = 0f;
+				float armAngle = 0f;
 				if (name == "ArmL")
 				{
-					num = -1f;
+					armAngle = -1f;
 				}
 				else if (name == "ArmR")
 				{
-					num = 1f;
+					armAngle = 1f;
 				}
 				if (this.beFemale)
 				{
-					num *= 7f;
+					armAngle *= 7f;
 				}
 				else
 				{
-					num *= 5f;
+					armAngle *= 5f;
 				}
-				characterRigidbody.transform.rotation = Quaternion.Euler(0f, 0f, num) * characterRigidbody.transform.rotation;
+				characterRigidbody.transform.rotation = Quaternion.Euler(0f, 0f, armAngle) * characterRigidbody.transform.rotation;
 			}
 			if (parentBody != null)
 			{
@@ -550,19 +550,19 @@ public abstract class CharacterSlice
 		}
 		else if (currentTransform.name.StartsWith("Attachment_") && parentBody != null)
 		{
-			string text = currentTransform.name.Substring("Attachment_".Length);
+			string attachmentName = currentTransform.name.Substring("Attachment_".Length);
 			for (int i = 0; i < this.attachmentsToLoad.Count; i++)
 			{
 				CharacterSlice.AttatchementToLoad attatchementToLoad = this.attachmentsToLoad[i];
-				if (attatchementToLoad.name == text)
+				if (attatchementToLoad.name == attachmentName)
 				{
-					GameObject gameObject = attatchementToLoad.resourceRequest.asset as GameObject;
-					if (gameObject != null)
+					GameObject attachmentPrefab = attatchementToLoad.resourceRequest.asset as GameObject;
+					if (attachmentPrefab != null)
 					{
-						GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(gameObject);
-						gameObject2.name = gameObject.name;
-						gameObject2.transform.SetParent(currentTransform, false);
-						gameObject2.SetActive(true);
+						GameObject attachment = (GameObject)UnityEngine.Object.Instantiate(attachmentPrefab);
+						attachment.name = attachmentPrefab.name;
+						attachment.transform.SetParent(currentTransform, false);
+						attachment.SetActive(true);
 					}
 				}
 			}
@@ -612,8 +612,8 @@ public abstract class CharacterSlice
 			if (this.connectFromBody != null)
 			{
 				// The joint between slices holds only while both are fully zoomed in.
-				bool flag = this.zoomedInAmount == 1f && matchingSlice != null && matchingSlice.zoomedInAmount == 1f;
-				this.connectFromBody.jointIsConnected = flag;
+				bool bothZoomedIn = this.zoomedInAmount == 1f && matchingSlice != null && matchingSlice.zoomedInAmount == 1f;
+				this.connectFromBody.jointIsConnected = bothZoomedIn;
 			}
 		}
 	}
@@ -628,8 +628,8 @@ public abstract class CharacterSlice
 		{
 			material = new Material(sourceMaterial.shader);
 			material.CopyPropertiesFromMaterial(sourceMaterial);
-			Color b = new Color(0.36078432f, 0.36078432f, 0.36078432f, 1f);
-			material.SetColor("_Color", material.GetColor("_Color") * b);
+			Color greyTint = new Color(0.36078432f, 0.36078432f, 0.36078432f, 1f);
+			material.SetColor("_Color", material.GetColor("_Color") * greyTint);
 			CharacterSlice.greyMaterials[sourceMaterial] = material;
 		}
 		return material;
@@ -662,11 +662,11 @@ public abstract class CharacterSlice
 		Material material;
 		if (!CharacterSlice.fadeoutMaterials.TryGetValue(sourceMaterial, out material))
 		{
-			GlobalReferences instance = GlobalReferences.Instance;
-			material = new Material(instance.centerCutoutShader);
+			GlobalReferences globalReferences = GlobalReferences.Instance;
+			material = new Material(globalReferences.centerCutoutShader);
 			material.CopyPropertiesFromMaterial(sourceMaterial);
-			material.SetTexture("_DitherTex", instance.ditherTexture);
-			material.SetTexture("_CuttoutMask", instance.blankTexture);
+			material.SetTexture("_DitherTex", globalReferences.ditherTexture);
+			material.SetTexture("_CuttoutMask", globalReferences.blankTexture);
 			CharacterSlice.fadeoutMaterials[sourceMaterial] = material;
 		}
 		return material;
@@ -682,10 +682,10 @@ public abstract class CharacterSlice
 		Material material = defaultMaterial;
 		if (!this.properties.isUnlocked && !this.isBystander)
 		{
-			CharacterTurnTable instance = CharacterTurnTable.Instance;
-			if (instance.GetSelectedSlice(this.type) == this && instance.GetSliceBySelectedIndex((int)this.type, instance.suggestedPurchasableSelectionIndex, this.beFemale, false) == this)
+			CharacterTurnTable turnTable = CharacterTurnTable.Instance;
+			if (turnTable.GetSelectedSlice(this.type) == this && turnTable.GetSliceBySelectedIndex((int)this.type, turnTable.suggestedPurchasableSelectionIndex, this.beFemale, false) == this)
 			{
-				if (instance.isFlashingPurchase)
+				if (turnTable.isFlashingPurchase)
 				{
 					material = CharacterSlice.GetGreyVersionOfMaterial(material);
 				}
@@ -709,8 +709,8 @@ public abstract class CharacterSlice
 
 	public void UpdateMaterial()
 	{
-		GlobalReferences instance = GlobalReferences.Instance;
-		Material characterMaterial = instance.characterMaterial;
+		GlobalReferences globalReferences = GlobalReferences.Instance;
+		Material characterMaterial = globalReferences.characterMaterial;
 		for (int i = 0; i < this.renderers.Count; i++)
 		{
 			CharacterSlice.CharacterMeshRenderer characterMeshRenderer = this.renderers[i];
@@ -759,10 +759,10 @@ public abstract class CharacterSlice
 	public void UpdateBodyProperties()
 	{
 		this.UpdateMaterial();
-		bool flag = this.biPed != null && this.biPed.hasFallenOver;
-		if (!flag && this.forcedBiPedConnection == null && this.gameObject != null)
+		bool hasFallenOver = this.biPed != null && this.biPed.hasFallenOver;
+		if (!hasFallenOver && this.forcedBiPedConnection == null && this.gameObject != null)
 		{
-			bool flag2 = true;
+			bool isChainJoined = true;
 			// True only if body joins legs and head joins body, with both joints connected.
 			for (int i = 0; i < 2; i++)
 			{
@@ -770,7 +770,7 @@ public abstract class CharacterSlice
 				CharacterSlice matchingSlice2 = this.GetMatchingSlice(i + 1);
 				if (matchingSlice == null || matchingSlice2 == null || matchingSlice2.connectFromBody == null || !matchingSlice2.connectFromBody.jointIsConnected)
 				{
-					flag2 = false;
+					isChainJoined = false;
 				}
 			}
 			for (int j = 0; j < this.bodies.Count; j++)
@@ -778,18 +778,18 @@ public abstract class CharacterSlice
 				CharacterRigidbody characterRigidbody = this.bodies[j];
 				// Bodies stay kinematic until the slice is fully zoomed in and the whole chain is
 				// joined; feet always stay kinematic here.
-				characterRigidbody.isKinematic = (this.zoomedInAmount < 1f || !flag2 || characterRigidbody.IsFoot);
+				characterRigidbody.isKinematic = (this.zoomedInAmount < 1f || !isChainJoined || characterRigidbody.IsFoot);
 			}
 		}
-		if (flag || Application.isEditor)
+		if (hasFallenOver || Application.isEditor)
 		{
 			for (int k = 0; k < this.bodies.Count; k++)
 			{
-				CharacterRigidbody characterRigidbody2 = this.bodies[k];
+				CharacterRigidbody characterRigidbody = this.bodies[k];
 				// Properties are reapplied every call only once fallen, or always in the editor so
 				// values can be tuned live. The first argument turns true 0.125 s of unscaled time
 				// after death.
-				characterRigidbody2.ApplyBodyProperties(flag && this.biPed.unscaledTimeSinceDeath > 0.125f, flag);
+				characterRigidbody.ApplyBodyProperties(hasFallenOver && this.biPed.unscaledTimeSinceDeath > 0.125f, hasFallenOver);
 			}
 		}
 	}
@@ -805,11 +805,11 @@ public abstract class CharacterSlice
 	public CharacterRigidbody.ConnectionPair GetConnectionToOtherSlice(CharacterSlice otherSlice)
 	{
 		CharacterRigidbody.ConnectionPair result = default(CharacterRigidbody.ConnectionPair);
-		int num = (int)this.type;
-		int num2 = (int)otherSlice.type;
-		if (Mathf.Abs(num2 - num) == 1)
+		int thisType = (int)this.type;
+		int otherType = (int)otherSlice.type;
+		if (Mathf.Abs(otherType - thisType) == 1)
 		{
-			if (num > num2)
+			if (thisType > otherType)
 			{
 				result.bodyToAddJointTo = this.connectFromBody;
 				result.parentToConnectTo = otherSlice.connectChildrenWithBody;
