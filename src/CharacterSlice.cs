@@ -312,7 +312,7 @@ public abstract class CharacterSlice
 			{
 				GameObject modelPrefab = this.objectLoadOp.asset as GameObject;
 				this.gameObject = new GameObject(this.properties.characterProperties.name + "_" + this.properties.TypeName);
-				GameObject model = (GameObject)UnityEngine.Object.Instantiate(modelPrefab);
+				GameObject model = UnityEngine.Object.Instantiate(modelPrefab);
 				model.name = this.properties.BaseBodyName;
 				// The root is placed at x = 0 before the scale is applied, so only y and z are
 				// scaled.
@@ -559,7 +559,7 @@ public abstract class CharacterSlice
 					GameObject attachmentPrefab = attatchementToLoad.resourceRequest.asset as GameObject;
 					if (attachmentPrefab != null)
 					{
-						GameObject attachment = (GameObject)UnityEngine.Object.Instantiate(attachmentPrefab);
+						GameObject attachment = UnityEngine.Object.Instantiate(attachmentPrefab);
 						attachment.name = attachmentPrefab.name;
 						attachment.transform.SetParent(currentTransform, false);
 						attachment.SetActive(true);
