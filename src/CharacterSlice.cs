@@ -241,8 +241,7 @@ public abstract class CharacterSlice
 			if (modelPrefab != null)
 			{
 				this.attachmentsToLoad = new List<CharacterSlice.AttatchementToLoad>();
-				For.AllChildrenTransformsRecursiveContainer allChildrenTransformsRecursiveContainer = For.AllChildrenTransformsRecursive(modelPrefab.transform);
-				using (For.AllChildrenTransformsRecursiveContainer.Enumerator enumerator = allChildrenTransformsRecursiveContainer.GetEnumerator())
+				using (For.AllChildrenTransformsRecursiveContainer.Enumerator enumerator = For.AllChildrenTransformsRecursive(modelPrefab.transform).GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
@@ -751,8 +750,7 @@ public abstract class CharacterSlice
 		}
 		else
 		{
-			CharacterTurnTable instance = CharacterTurnTable.Instance;
-			return instance.GetMatchingSlice(this, matchingType);
+			return CharacterTurnTable.Instance.GetMatchingSlice(this, matchingType);
 		}
 	}
 
