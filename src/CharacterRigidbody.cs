@@ -54,7 +54,7 @@ public struct AllBodiesEnumerator
 	
 	public bool MoveNext()
 	{
-		while(currentTypeIndex < 3)
+		while(currentTypeIndex < CharacterSlice.NumSliceTypes)
 		{
 			++currentBodyIndex;
 			CharacterSlice slice = currentSlice;

@@ -361,7 +361,7 @@ public abstract class CharacterSlice
 				// Collisions are turned off between this slice and each matching slice: first
 				// between the two bodies that meet at the join, then between any pairs the rules
 				// flag. The loop also reaches this slice itself.
-				for (int l = 0; l < 3; l++)
+				for (int l = 0; l < CharacterSlice.NumSliceTypes; l++)
 				{
 					CharacterSlice matchingSlice = this.GetMatchingSlice(l);
 					if (matchingSlice != null)
@@ -731,7 +731,7 @@ public abstract class CharacterSlice
 		{
 			return this;
 		}
-		if (matchingType < 0 || matchingType >= 3)
+		if (matchingType < 0 || matchingType >= CharacterSlice.NumSliceTypes)
 		{
 			return null;
 		}
