@@ -1084,7 +1084,7 @@ public class BiPed : CharacterSlice {
 			Vector3 inFrontFootAnkle = inFrontFoot.anklePos;
 			breathingTimer += Game.unscaledDeltaTime;
 			float amount1 = Mathf.Pow(0.8f, Mathf.Sin(breathingTimer * 1.5f));
-			float amount2 = 0.017453292f * Mathf.Pow(0.75f, Mathf.Sin(breathingTimer * 1.8f + 0.5f));
+			float amount2 = Mathf.Deg2Rad * Mathf.Pow(0.75f, Mathf.Sin(breathingTimer * 1.8f + 0.5f));
 			float amount3 = Mathf.Pow(0.66f, Mathf.Sin(breathingTimer * 3.2f + 0.6f));
 
 			amount1 *= legStrength;
