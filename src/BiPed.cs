@@ -106,8 +106,7 @@ public class BiPed : CharacterSlice {
 			if (forcedBodySlice != null) {
 				return forcedBodySlice;
 			}
-			BodySlice r = CharacterTurnTable.Instance.GetMatchingSlice(this, (int)CharacterSlice.Type.Body) as BodySlice;
-			return r;
+			return CharacterTurnTable.Instance.GetMatchingSlice(this, (int)CharacterSlice.Type.Body) as BodySlice;
 		}
 	}
 	public HeadSlice desiredHeadSlice {
@@ -115,8 +114,7 @@ public class BiPed : CharacterSlice {
 			if (forcedHeadSlice != null) {
 				return forcedHeadSlice;
 			}
-			HeadSlice r = CharacterTurnTable.Instance.GetMatchingSlice(this, (int)CharacterSlice.Type.Head) as HeadSlice;
-			return r;
+			return CharacterTurnTable.Instance.GetMatchingSlice(this, (int)CharacterSlice.Type.Head) as HeadSlice;
 		}
 	}
 	public CharacterRigidbody belly { get {
@@ -266,9 +264,8 @@ public class BiPed : CharacterSlice {
 		if (feet.Length > 0) {
 			averageLegLength = totalLegLength / feet.Length;
 		}
-		Vector3 restPosition = pelvis.body.position; 
 		// Small backward impulse applied once at creation.
-		pelvis.body.MovePosition(restPosition);
+		pelvis.body.MovePosition(pelvis.body.position);
 		pelvis.body.AddForce(Vector3.back * 10f, ForceMode.Impulse);
 	}
 	public override void NewBodyAdded(CharacterRigidbody body) {
