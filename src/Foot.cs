@@ -748,7 +748,7 @@ public class Foot
 
 				// Compares the lower end before and after this frame's rotation; a change means
 				// the foot rocked.
-				bool heelWasLower = workingToePos.y < workingHeelPos.y;
+				bool tippyToeWasLower = workingToePos.y < workingHeelPos.y;
 				bool tippyToeIsLower = tippyToePos.y < heelPos.y;
 
 				// Lock into ground.
@@ -767,7 +767,7 @@ public class Foot
 				{
 					// Full-length crack check only on a rock or with the foot within 10 degrees of
 					// flat, otherwise just the lowest point counts.
-					if (tippyToeIsLower != heelWasLower || Quaternion.Angle(__currentRotation, defaultRotation) < 10)
+					if (tippyToeIsLower != tippyToeWasLower || Quaternion.Angle(__currentRotation, defaultRotation) < 10)
 						crack = Ground.Instance.CrackOverlapping(solePos.z, footCollision);
 				}
 
