@@ -10,13 +10,13 @@ public class CreateJoint : MonoBehaviour {
 	void Start ()
 	{
 		// Parse body name from our game object name
-		string m_myBody = gameObject.name.Substring("joint_".Length);
+		string bodyName = gameObject.name.Substring("joint_".Length);
 		
 		// Get connected Rigidbody
 		Rigidbody rbd = transform.parent.GetComponent<Rigidbody>();
-		Transform m_body = transform.parent.parent.FindChild(m_myBody);
-		if(m_body!=null){
-			Rigidbody rb = m_body.GetComponent<Rigidbody>();
+		Transform bodyTransform = transform.parent.parent.FindChild(bodyName);
+		if(bodyTransform!=null){
+			Rigidbody rb = bodyTransform.GetComponent<Rigidbody>();
 			m_joint = rbd.gameObject.AddComponent<ConfigurableJoint>();
 
 			m_joint.connectedBody = rb;
