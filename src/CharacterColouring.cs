@@ -87,9 +87,9 @@ public class CharacterColouring : ScriptableObject {
         Graphics.SetRenderTarget(outTex);
 
         foreach (var portion in portions) {
-            var customerTexture = portion.sourceTexture;
+            var sourceTexture = portion.sourceTexture;
 
-            if (customerTexture != null) {
+            if (sourceTexture != null) {
                 var x = Mathf.RoundToInt(portion.uv.x);
                 var y = Mathf.RoundToInt(portion.uv.y);
 
@@ -107,7 +107,7 @@ public class CharacterColouring : ScriptableObject {
 
                 // Portions draw in list order, so later ones cover earlier ones where they
                 // overlap.
-                Graphics.DrawTexture(outRect, customerTexture, inRect, 0, 0, 0, 0, col);
+                Graphics.DrawTexture(outRect, sourceTexture, inRect, 0, 0, 0, 0, col);
             }
         }
 
