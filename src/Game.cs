@@ -1535,7 +1535,7 @@ using UnityEngine.iOS;
 						}
 					
 						var delta = destination - coin.position;
-						float sqMag = delta.magnitude;
+						float distance = delta.magnitude;
 
 						float reachedDestination = 0f;
 						reachedDestination = Mathf.Lerp(reachedDestination, 1f, Mathf.InverseLerp(0.6f, 1f, timeSinceCollection)); 
@@ -1555,15 +1555,15 @@ using UnityEngine.iOS;
 						{
 							coin.velocity *= Mathf.Pow(0.9f, 60 * dt);
 						
-							var vel = Vector3.Lerp(coin.position + coin.velocity * 0.5f * dt * 60f, destination, Utils.LinearInverse(Mathf.Pow(Utils.LinearInverse(reachedDestination), dt * 60f)));
+							var nextPosition = Vector3.Lerp(coin.position + coin.velocity * 0.5f * dt * 60f, destination, Utils.LinearInverse(Mathf.Pow(Utils.LinearInverse(reachedDestination), dt * 60f)));
 						
-							if (vel.y < 0.1f)
+							if (nextPosition.y < 0.1f)
 							{
-								vel.y = 0.1f;
+								nextPosition.y = 0.1f;
 								coin.velocity.y *= -0.95f;
 							}
 						
-							var diff = vel - coin.position;
+							var diff = nextPosition - coin.position;
 							var vec = diff;
 							if (vec.magnitude > 0.001f)
 							{				
@@ -1575,7 +1575,7 @@ using UnityEngine.iOS;
 							coin.angularVelocity *= Mathf.Pow(0.8f, dt * 60f);
 						
 						
-							coin.position = vel;
+							coin.position = nextPosition;
 						
 						
 							int desiredSpawned = Mathf.FloorToInt(timeSinceCollection * 15f);
@@ -1584,17 +1584,17 @@ using UnityEngine.iOS;
 								coin.sparklesSpawned++;
 
 								var sparkle = sparklePool.InstantiateNewPoolableAsset();
-								sparkle.transform.position = vel + UnityEngine.Random.insideUnitSphere * 0.2f;
+								sparkle.transform.position = nextPosition + UnityEngine.Random.insideUnitSphere * 0.2f;
 								
 								sparkle.transform.localScale *= Utils.RandomScalar(0.75f);
 								sparkle.gameObject.SetActive(true);
 							}
 						
-							var angVelDir = coin.angularVelocity.magnitude;
-							if (angVelDir > 0.001f)
+							var angularSpeed = coin.angularVelocity.magnitude;
+							if (angularSpeed > 0.001f)
 							{
-								var axis = coin.angularVelocity / angVelDir;
-								coin.rotation = (Quaternion.AngleAxis(dt * 60 * angVelDir, axis) * coin.rotation).Normalized();
+								var axis = coin.angularVelocity / angularSpeed;
+								coin.rotation = (Quaternion.AngleAxis(dt * 60 * angularSpeed, axis) * coin.rotation).Normalized();
 							}
 							scale *= Utils.Squared(Mathf.InverseLerp(0.95f, 0.5f, reachedDestination));
 						
