@@ -1564,8 +1564,7 @@ using UnityEngine.iOS;
 							}
 						
 							var diff = nextPosition - coin.position;
-							var vec = diff;
-							if (vec.magnitude > 0.001f)
+							if (diff.magnitude > 0.001f)
 							{				
 								coin.angularVelocity += Vector3.Cross(coin.rotation * Vector3.up, diff.normalized) * 5.5f;
 							}
@@ -2088,9 +2087,7 @@ using UnityEngine.iOS;
                     pauseMenuHeadCameraPositionOffset.y, 
 					pauseMenuHeadCameraPositionOffset.z * Mathf.Sign(gameplayPos.z - gameplayLookAt.z));
 				
-				var lookAt = characterLookAt;
-				
-				camState.rot = Quaternion.LookRotation(lookAt - camState.pos, Vector3.up);
+				camState.rot = Quaternion.LookRotation(characterLookAt - camState.pos, Vector3.up);
 				
 				return camState;
 			}
