@@ -254,13 +254,13 @@ using UnityEngine.iOS;
 				scorePopupPool = AssetPool.GetOrCreateAssetPoolForAsset(poolable);
 			}
 		
-			var obj = scorePopupPool.InstantiateNewPoolableAsset().GetComponent<ScorePopup>();
-			obj.transform.SetParent(null, false);
-			obj.StartPopup(pos, score);
+			var popup = scorePopupPool.InstantiateNewPoolableAsset().GetComponent<ScorePopup>();
+			popup.transform.SetParent(null, false);
+			popup.StartPopup(pos, score);
 
-			obj.transform.eulerAngles = (IsFirstPerson) ? new Vector3(45,0,0) :new Vector3(0,-90,0);
+			popup.transform.eulerAngles = (IsFirstPerson) ? new Vector3(45,0,0) :new Vector3(0,-90,0);
 
-			FontRenderer font = obj.GetComponent<FontRenderer>();
+			FontRenderer font = popup.GetComponent<FontRenderer>();
 			font.numberToInsert = score;
 			font.translationKey = Strings.ComboPointsFormat;
 
@@ -271,7 +271,7 @@ using UnityEngine.iOS;
 			font.color = Color.Lerp(color, Color.white, 0.5f);
 			font.outlineColor = Color.Lerp(color, Color.black, 0.75f);
 			font.gameObject.SetActive(true);
-			return obj;
+			return popup;
 		}
 
     	public static float aspectRatio
@@ -403,12 +403,12 @@ using UnityEngine.iOS;
 					if (oldMenuState == MenuState.LauncherSelect)
 					{
 						Vector3 offset = Vector3.forward * (mainMenuCameraZOffset - desiredMainMenuCameraZOffset);
-						Vector3 offset2 = offset;
+						Vector3 bipedOffset = offset;
 						
 						if (MainCamera.InstancePos.y > 6f)
 						{
 							offset = Vector3.forward * (mainMenuCameraPosition.z - MainCamera.InstancePos.z);
-							offset2 = Vector3.forward * (mainMenuCameraZOffset - BiPed.Instance.bellyCenter.z);
+							bipedOffset = Vector3.forward * (mainMenuCameraZOffset - BiPed.Instance.bellyCenter.z);
 							transitionWithWorldAlreadyIn = true;
 						}
 						
@@ -417,7 +417,7 @@ using UnityEngine.iOS;
 						var biped = BiPed.ActiveDeadInstance;
 						if (biped != null)
 						{
-							biped.MoveWholeBody(offset2);
+							biped.MoveWholeBody(bipedOffset);
 						}
 						
 						
