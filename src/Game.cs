@@ -1925,7 +1925,7 @@ using UnityEngine.iOS;
 		var chunkIndex =levelChunks.GetGameplayCameraIndexForChunk(chunkForPos);
 		var nextChunkIndex = levelChunks.GetGameplayCameraIndexForChunk(chunkForPos + 1);
 
-		return Vector3.Lerp(GetGameplayCameraPosition(characterPos, chunkIndex), GetGameplayCameraPosition(characterPos, nextChunkIndex), Mathf.InverseLerp(0.2f, 0.95f, Utils.Mod(characterPos.z, 20f)/20f));
+		return Vector3.Lerp(GetGameplayCameraPosition(characterPos, chunkIndex), GetGameplayCameraPosition(characterPos, nextChunkIndex), Mathf.InverseLerp(0.2f, 0.95f, Utils.Mod(characterPos.z, LengthPerChunk)/LengthPerChunk));
 	}
 	public Vector3 GetCurrentGameplayCameraLookat(Vector3 characterPos)
 	{
@@ -1934,7 +1934,7 @@ using UnityEngine.iOS;
 		var chunkIndex =levelChunks.GetGameplayCameraIndexForChunk(chunkForPos);
 		var nextChunkIndex = levelChunks.GetGameplayCameraIndexForChunk(chunkForPos + 1);
 
-		return Vector3.Lerp(GetGameplayCameraLookat(characterPos, chunkIndex), GetGameplayCameraLookat(characterPos, nextChunkIndex), Mathf.InverseLerp(0.2f, 0.95f, Utils.Mod(characterPos.z, 20f)/20f));
+		return Vector3.Lerp(GetGameplayCameraLookat(characterPos, chunkIndex), GetGameplayCameraLookat(characterPos, nextChunkIndex), Mathf.InverseLerp(0.2f, 0.95f, Utils.Mod(characterPos.z, LengthPerChunk)/LengthPerChunk));
 	}
 
 	public Vector3 GetGameplayCameraPosition(Vector3 characterPos, int index)
