@@ -1062,7 +1062,7 @@ using UnityEngine.iOS;
 			{
 				if (bootAnimationsPlayed == 0)
 				{
-					if (Time.frameCount < LengthPerChunk)
+					if (Time.frameCount < 20)
 					{
 						shouldStartMusic = false;
 					}
