@@ -173,9 +173,9 @@ public class OtherPlayers : MonoBehaviour {
 		}
 	}
 	
-	DownloadedScores globalDailyDistances = new DownloadedScores() { leaderboardIndex = 1, playerScope = Leaderboards.PlayerScope.Global,  timeScope = Leaderboards.TimeScope.Today};
-	DownloadedScores friendsAlltimeDistances = new DownloadedScores() { leaderboardIndex = 1, playerScope = Leaderboards.PlayerScope.Friends, timeScope = Leaderboards.TimeScope.AllTime};
-	DownloadedScores friendsAlltimeTopScores = new DownloadedScores() { leaderboardIndex = 0, playerScope = Leaderboards.PlayerScope.Friends, timeScope = Leaderboards.TimeScope.AllTime};
+	DownloadedScores globalDailyDistances = new DownloadedScores() { leaderboardIndex = Leaderboards.DistanceReached, playerScope = Leaderboards.PlayerScope.Global,  timeScope = Leaderboards.TimeScope.Today};
+	DownloadedScores friendsAlltimeDistances = new DownloadedScores() { leaderboardIndex = Leaderboards.DistanceReached, playerScope = Leaderboards.PlayerScope.Friends, timeScope = Leaderboards.TimeScope.AllTime};
+	DownloadedScores friendsAlltimeTopScores = new DownloadedScores() { leaderboardIndex = Leaderboards.Scores, playerScope = Leaderboards.PlayerScope.Friends, timeScope = Leaderboards.TimeScope.AllTime};
 
 	public void UpdateScores() {
 		globalDailyDistances.Update();
