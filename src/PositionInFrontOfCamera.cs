@@ -199,8 +199,7 @@ public class PositionInFrontOfCamera : MonoBehaviour
                     scaleWithAspectPercentageToScreenX = Mathf.Lerp(offset, 1 - offset, scaleWithAspectPercentageToScreenX);
                 }
 
-                Vector3 wp = GetWorldPosWithWorldXWorldYScreenX(offsetFromCamera.x, offsetFromCamera.y, scaleWithAspectPercentageToScreenX, mainCamera);
-                batPos = wp;
+                batPos = GetWorldPosWithWorldXWorldYScreenX(offsetFromCamera.x, offsetFromCamera.y, scaleWithAspectPercentageToScreenX, mainCamera);
             }
             else if (useWorldPosForX)
             {
