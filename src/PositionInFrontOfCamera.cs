@@ -180,7 +180,7 @@ public class PositionInFrontOfCamera : MonoBehaviour
             cameraTransform.rotation = cameraState.rot;
             mainCamera.fieldOfView = FieldOfViewSetter.GetCorrectFovForXFov(cameraState.fov);
 
-            Vector3 batPos = cameraTransform.position;
+            Vector3 result = cameraTransform.position;
                         
             float offsetFromCameraX = offsetFromCamera.x;
             var aspectRatio = mainCamera.aspect;
@@ -199,7 +199,7 @@ public class PositionInFrontOfCamera : MonoBehaviour
                     scaleWithAspectPercentageToScreenX = Mathf.Lerp(offset, 1 - offset, scaleWithAspectPercentageToScreenX);
                 }
 
-                batPos = GetWorldPosWithWorldXWorldYScreenX(offsetFromCamera.x, offsetFromCamera.y, scaleWithAspectPercentageToScreenX, mainCamera);
+                result = GetWorldPosWithWorldXWorldYScreenX(offsetFromCamera.x, offsetFromCamera.y, scaleWithAspectPercentageToScreenX, mainCamera);
             }
             else if (useWorldPosForX)
             {
@@ -236,10 +236,10 @@ public class PositionInFrontOfCamera : MonoBehaviour
                     r.direction = -r.direction;
                 }
 
-                float debug_Dist = 0;
-                if (plane.Raycast(r, out debug_Dist))
+                float dist = 0;
+                if (plane.Raycast(r, out dist))
                 {
-                    batPos = r.GetPoint(debug_Dist);
+                    result = r.GetPoint(dist);
                 }
             }            
             else
@@ -256,7 +256,7 @@ public class PositionInFrontOfCamera : MonoBehaviour
                     withAspectCorrectedOffsetFromCamera.y /= aspectRatio;
                 }
 
-                batPos = cameraTransform.TransformPoint(withAspectCorrectedOffsetFromCamera);
+                result = cameraTransform.TransformPoint(withAspectCorrectedOffsetFromCamera);
             }
 
             // Must run before the return, or the real camera would stay at the borrowed state.
@@ -264,7 +264,7 @@ public class PositionInFrontOfCamera : MonoBehaviour
             cameraTransform.rotation = oldRot;
             mainCamera.fieldOfView = oldFovX;
 
-            return batPos;
+            return result;
         }
 
         return Vector3.zero;
