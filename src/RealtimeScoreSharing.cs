@@ -86,8 +86,8 @@ public class RealtimeScoreSharing : MonoBehaviour
     public FontRenderer output;
     float timeSinceGotNewData = -1;
 
-    static void BLE_AdvertiseData(IntPtr length, int numBytes) { BluetoothLE.NearbyRadio.AdvertiseData(length, numBytes); }
-    static int BLE_GetNewBluetoothData(IntPtr length, int maxBytes) { return BluetoothLE.NearbyRadio.GetNewData(length, maxBytes); }
+    static void BLE_AdvertiseData(IntPtr data, int numBytes) { BluetoothLE.NearbyRadio.AdvertiseData(data, numBytes); }
+    static int BLE_GetNewBluetoothData(IntPtr buffer, int maxBytes) { return BluetoothLE.NearbyRadio.GetNewData(buffer, maxBytes); }
 
     void Start()
     {
