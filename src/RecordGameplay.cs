@@ -26,7 +26,7 @@ public class RecordGameplay : MonoBehaviour
 	public bool IsRecording { get { return m_Recorder != null && m_Recorder.State == RecorderState.Recording; } }
 
 	public bool CanUpload { get { return m_hasSaved && !m_IsUploading; } }
-	public bool HasSaved { get { bool yes = true; return m_hasSaved == yes; } }
+	public bool HasSaved { get { return m_hasSaved; } }
 
     public RawImage playbackImage;
 
