@@ -94,7 +94,7 @@ public class Score : MonoBehaviour
         if (value > 0)
         {
             float unscaledTime = Game.unscaledTime;
-            FontRenderer fontRenderer = (FontRenderer)UnityEngine.Object.Instantiate(comboTextPrefab);
+            FontRenderer fontRenderer = UnityEngine.Object.Instantiate(comboTextPrefab);
             fontRenderer.numberToInsert = value;
             // Adds zPos to the prefab's own local z rather than replacing it, so the prefab's
             // depth offset is kept.
