@@ -265,9 +265,9 @@ public class SecondaryCamera : MonoBehaviour
 
                 // True when either blur or vignette is active; both are handled by the vignette
                 // pass.
-                var bluramount = Mathf.Abs(blurIntensity) > 0f || Mathf.Abs(vignetteAmount) > 0f;
+                var hasBlurOrVignette = Mathf.Abs(blurIntensity) > 0f || Mathf.Abs(vignetteAmount) > 0f;
 
-                if (chromaticAberration > 0f || bluramount)
+                if (chromaticAberration > 0f || hasBlurOrVignette)
                 {
                     var width = target.width;
                     var height = target.height;
@@ -319,7 +319,7 @@ public class SecondaryCamera : MonoBehaviour
                         }
                     }
 
-                    if (bluramount)
+                    if (hasBlurOrVignette)
                     {
                         // Maps 0..1 to 0..infinity: 0.5 gives 1 and 0.75 gives 3. A value of 1
                         // divides by zero.
