@@ -254,13 +254,13 @@ using UnityEngine.iOS;
 				scorePopupPool = AssetPool.GetOrCreateAssetPoolForAsset(poolable);
 			}
 		
-			var obj = scorePopupPool.InstantiateNewPoolableAsset().GetComponent<ScorePopup>();
-			obj.transform.SetParent(null, false);
-			obj.StartPopup(pos, score);
+			var popup = scorePopupPool.InstantiateNewPoolableAsset().GetComponent<ScorePopup>();
+			popup.transform.SetParent(null, false);
+			popup.StartPopup(pos, score);
 
-			obj.transform.eulerAngles = (IsFirstPerson) ? new Vector3(45,0,0) :new Vector3(0,-90,0);
+			popup.transform.eulerAngles = (IsFirstPerson) ? new Vector3(45,0,0) :new Vector3(0,-90,0);
 
-			FontRenderer font = obj.GetComponent<FontRenderer>();
+			FontRenderer font = popup.GetComponent<FontRenderer>();
 			font.numberToInsert = score;
 			font.translationKey = Strings.ComboPointsFormat;
 
@@ -271,7 +271,7 @@ using UnityEngine.iOS;
 			font.color = Color.Lerp(color, Color.white, 0.5f);
 			font.outlineColor = Color.Lerp(color, Color.black, 0.75f);
 			font.gameObject.SetActive(true);
-			return obj;
+			return popup;
 		}
 
     	public static float aspectRatio
@@ -403,12 +403,12 @@ using UnityEngine.iOS;
 					if (oldMenuState == MenuState.LauncherSelect)
 					{
 						Vector3 offset = Vector3.forward * (mainMenuCameraZOffset - desiredMainMenuCameraZOffset);
-						Vector3 offset2 = offset;
+						Vector3 bipedOffset = offset;
 						
 						if (MainCamera.InstancePos.y > 6f)
 						{
 							offset = Vector3.forward * (mainMenuCameraPosition.z - MainCamera.InstancePos.z);
-							offset2 = Vector3.forward * (mainMenuCameraZOffset - BiPed.Instance.bellyCenter.z);
+							bipedOffset = Vector3.forward * (mainMenuCameraZOffset - BiPed.Instance.bellyCenter.z);
 							transitionWithWorldAlreadyIn = true;
 						}
 						
@@ -417,7 +417,7 @@ using UnityEngine.iOS;
 						var biped = BiPed.ActiveDeadInstance;
 						if (biped != null)
 						{
-							biped.MoveWholeBody(offset2);
+							biped.MoveWholeBody(bipedOffset);
 						}
 						
 						
@@ -1062,7 +1062,7 @@ using UnityEngine.iOS;
 			{
 				if (bootAnimationsPlayed == 0)
 				{
-					if (Time.frameCount < LengthPerChunk)
+					if (Time.frameCount < 20)
 					{
 						shouldStartMusic = false;
 					}
@@ -1535,7 +1535,7 @@ using UnityEngine.iOS;
 						}
 					
 						var delta = destination - coin.position;
-						float sqMag = delta.magnitude;
+						float distance = delta.magnitude;
 
 						float reachedDestination = 0f;
 						reachedDestination = Mathf.Lerp(reachedDestination, 1f, Mathf.InverseLerp(0.6f, 1f, timeSinceCollection)); 
@@ -1555,17 +1555,16 @@ using UnityEngine.iOS;
 						{
 							coin.velocity *= Mathf.Pow(0.9f, 60 * dt);
 						
-							var vel = Vector3.Lerp(coin.position + coin.velocity * 0.5f * dt * 60f, destination, Utils.LinearInverse(Mathf.Pow(Utils.LinearInverse(reachedDestination), dt * 60f)));
+							var nextPosition = Vector3.Lerp(coin.position + coin.velocity * 0.5f * dt * 60f, destination, Utils.LinearInverse(Mathf.Pow(Utils.LinearInverse(reachedDestination), dt * 60f)));
 						
-							if (vel.y < 0.1f)
+							if (nextPosition.y < 0.1f)
 							{
-								vel.y = 0.1f;
+								nextPosition.y = 0.1f;
 								coin.velocity.y *= -0.95f;
 							}
 						
-							var diff = vel - coin.position;
-							var vec = diff;
-							if (vec.magnitude > 0.001f)
+							var diff = nextPosition - coin.position;
+							if (diff.magnitude > 0.001f)
 							{				
 								coin.angularVelocity += Vector3.Cross(coin.rotation * Vector3.up, diff.normalized) * 5.5f;
 							}
@@ -1575,7 +1574,7 @@ using UnityEngine.iOS;
 							coin.angularVelocity *= Mathf.Pow(0.8f, dt * 60f);
 						
 						
-							coin.position = vel;
+							coin.position = nextPosition;
 						
 						
 							int desiredSpawned = Mathf.FloorToInt(timeSinceCollection * 15f);
@@ -1584,17 +1583,17 @@ using UnityEngine.iOS;
 								coin.sparklesSpawned++;
 
 								var sparkle = sparklePool.InstantiateNewPoolableAsset();
-								sparkle.transform.position = vel + UnityEngine.Random.insideUnitSphere * 0.2f;
+								sparkle.transform.position = nextPosition + UnityEngine.Random.insideUnitSphere * 0.2f;
 								
 								sparkle.transform.localScale *= Utils.RandomScalar(0.75f);
 								sparkle.gameObject.SetActive(true);
 							}
 						
-							var angVelDir = coin.angularVelocity.magnitude;
-							if (angVelDir > 0.001f)
+							var angularSpeed = coin.angularVelocity.magnitude;
+							if (angularSpeed > 0.001f)
 							{
-								var axis = coin.angularVelocity / angVelDir;
-								coin.rotation = (Quaternion.AngleAxis(dt * 60 * angVelDir, axis) * coin.rotation).Normalized();
+								var axis = coin.angularVelocity / angularSpeed;
+								coin.rotation = (Quaternion.AngleAxis(dt * 60 * angularSpeed, axis) * coin.rotation).Normalized();
 							}
 							scale *= Utils.Squared(Mathf.InverseLerp(0.95f, 0.5f, reachedDestination));
 						
@@ -1926,7 +1925,7 @@ using UnityEngine.iOS;
 		var chunkIndex =levelChunks.GetGameplayCameraIndexForChunk(chunkForPos);
 		var nextChunkIndex = levelChunks.GetGameplayCameraIndexForChunk(chunkForPos + 1);
 
-		return Vector3.Lerp(GetGameplayCameraPosition(characterPos, chunkIndex), GetGameplayCameraPosition(characterPos, nextChunkIndex), Mathf.InverseLerp(0.2f, 0.95f, Utils.Mod(characterPos.z, 20f)/20f));
+		return Vector3.Lerp(GetGameplayCameraPosition(characterPos, chunkIndex), GetGameplayCameraPosition(characterPos, nextChunkIndex), Mathf.InverseLerp(0.2f, 0.95f, Utils.Mod(characterPos.z, LengthPerChunk)/LengthPerChunk));
 	}
 	public Vector3 GetCurrentGameplayCameraLookat(Vector3 characterPos)
 	{
@@ -1935,7 +1934,7 @@ using UnityEngine.iOS;
 		var chunkIndex =levelChunks.GetGameplayCameraIndexForChunk(chunkForPos);
 		var nextChunkIndex = levelChunks.GetGameplayCameraIndexForChunk(chunkForPos + 1);
 
-		return Vector3.Lerp(GetGameplayCameraLookat(characterPos, chunkIndex), GetGameplayCameraLookat(characterPos, nextChunkIndex), Mathf.InverseLerp(0.2f, 0.95f, Utils.Mod(characterPos.z, 20f)/20f));
+		return Vector3.Lerp(GetGameplayCameraLookat(characterPos, chunkIndex), GetGameplayCameraLookat(characterPos, nextChunkIndex), Mathf.InverseLerp(0.2f, 0.95f, Utils.Mod(characterPos.z, LengthPerChunk)/LengthPerChunk));
 	}
 
 	public Vector3 GetGameplayCameraPosition(Vector3 characterPos, int index)
@@ -2088,9 +2087,7 @@ using UnityEngine.iOS;
                     pauseMenuHeadCameraPositionOffset.y, 
 					pauseMenuHeadCameraPositionOffset.z * Mathf.Sign(gameplayPos.z - gameplayLookAt.z));
 				
-				var lookAt = characterLookAt;
-				
-				camState.rot = Quaternion.LookRotation(lookAt - camState.pos, Vector3.up);
+				camState.rot = Quaternion.LookRotation(characterLookAt - camState.pos, Vector3.up);
 				
 				return camState;
 			}
