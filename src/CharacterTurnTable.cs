@@ -936,8 +936,8 @@ public class CharacterTurnTable : MonoBehaviour
         Vector3 touchPos = Input.mousePosition;
         touchPos.x = Mathf.Clamp(touchPos.x, 0, Screen.width - 1) / (float)Screen.width;
         touchPos.y = Mathf.Clamp(touchPos.y, 0, Screen.height - 1) / (float)Screen.height;
-        Vector3 bosh = Game.startCharacterOffset;
-        float outDist = backingLayerBoxesZPos + bosh.z + transform.position.z;
+        Vector3 characterOffset = Game.startCharacterOffset;
+        float outDist = backingLayerBoxesZPos + characterOffset.z + transform.position.z;
 
         Vector3 mp = Vector3.zero;
         bool inputHeld = Game.Instance.IsInputHeld && Game.Instance.IsInCharacterSelect && isSelectingCharactes;
@@ -1046,7 +1046,7 @@ public class CharacterTurnTable : MonoBehaviour
             int selectedIndex = state.selectedIndex;
 
             float listPosition = state.listPosition;
-            int wla = InvalidWillLandAtSelectionOffset;
+            int willLandAtOffset = InvalidWillLandAtSelectionOffset;
             state.canConfirmSelection = false;
             // Each row occupies a band one box high, centred on its base line. The bottom and top
             // rows extend to bossLine and bossUpperLine so presses at the edges still land in a
@@ -1171,7 +1171,7 @@ public class CharacterTurnTable : MonoBehaviour
                     int additionalMovement = 0;
 
                     int directMovementAmount = 0;
-                    bool lmwfd = state.inputTaken;
+                    bool lastMoveWasFromDrag = state.inputTaken;
                     if (!state.inputTaken)
                     {
                         if (Utils.Abs(state.startTouchPos.x) > 0.5f)
@@ -1226,7 +1226,7 @@ public class CharacterTurnTable : MonoBehaviour
                     for (int i = 0; i < NumSliceTypes; i++)
                     {
                         scrollStates[i].ScrollToSelectionIndex(valueToLandAt);
-                        scrollStates[i].lastMoveWasFromDrag = lmwfd;
+                        scrollStates[i].lastMoveWasFromDrag = lastMoveWasFromDrag;
                     }
                 }
                 if (!inputHeld && state.inputDown)
@@ -1278,7 +1278,7 @@ public class CharacterTurnTable : MonoBehaviour
                 // Predicted landing offset is the limit of that integral as time goes to infinity:
                 // listPosition - velocity/k. With k = ln(0.95) ≈ -0.0513, a velocity of 0.1 adds
                 // about 1.95 slots.
-                wla = Mathf.RoundToInt(state.listPosition - state.velocity * (1f / (frictionLog)));
+                willLandAtOffset = Mathf.RoundToInt(state.listPosition - state.velocity * (1f / (frictionLog)));
                 // Closed form of per-tick friction: with velocity v decaying by factor e^(k*t)
                 // where k = frictionLog, the distance moved over fps ticks is v*(e^(k*fps) - 1)/k.
                 // Position and velocity must be updated together in this order, because the
@@ -1290,8 +1290,8 @@ public class CharacterTurnTable : MonoBehaviour
                     state.listPosition *= GetFrictionForDt(0.9f);
                 }
             }
-            if (wla == InvalidWillLandAtSelectionOffset)
-                wla = 0;
+            if (willLandAtOffset == InvalidWillLandAtSelectionOffset)
+                willLandAtOffset = 0;
             int currentSelected = state.selectedIndex;
             // Whenever listPosition rolls past half a slot, selectedIndex moves by that many
             // slots. listPosition and the related offsets are then shifted by the opposite amount
@@ -1306,7 +1306,7 @@ public class CharacterTurnTable : MonoBehaviour
                 }
                 // The landing offset is relative to selectedIndex, so it must shift by the same
                 // amount the index moved.
-                wla += currentSelected - newIndex;
+                willLandAtOffset += currentSelected - newIndex;
                 state.listPosition += (currentSelected - newIndex);
                 state.listPositionWhenTouchingStarted += (currentSelected - newIndex);
                 // After a rollover, listPosition is kept within half a slot of the new selection.
@@ -1315,8 +1315,8 @@ public class CharacterTurnTable : MonoBehaviour
             }
             // Clamps the absolute landing index into the scroll bounds, then converts it back to
             // an offset from newIndex.
-            wla = Mathf.Clamp(wla + newIndex, state.minScrollIndex, state.maxScrollIndex) - newIndex;
-            if (!state.inputTaken && wla == 0)
+            willLandAtOffset = Mathf.Clamp(willLandAtOffset + newIndex, state.minScrollIndex, state.maxScrollIndex) - newIndex;
+            if (!state.inputTaken && willLandAtOffset == 0)
             {
                 state.listPosition *= GetFrictionForDt(0.9f);
                 state.velocity *= GetFrictionForDt(0.9f);
@@ -1324,18 +1324,18 @@ public class CharacterTurnTable : MonoBehaviour
 
             // Set when the list is pulled past either end. Any pending landing is then dropped and
             // the motion damped so the list springs back.
-            bool ror = false;
+            bool pulledPastEnd = false;
             if (newIndex <= state.minScrollIndex && state.listPosition < 0f)
             {
-                ror = true;
+                pulledPastEnd = true;
             }
             else if (newIndex >= state.maxScrollIndex && state.listPosition > 0f)
             {
-                ror = true;
+                pulledPastEnd = true;
             }
-            if (ror)
+            if (pulledPastEnd)
             {
-                wla = 0;
+                willLandAtOffset = 0;
                 state.velocity *= GetFrictionForDt(0.9f);
                 state.listPosition *= GetFrictionForDt(0.9f);
             }
@@ -1343,7 +1343,7 @@ public class CharacterTurnTable : MonoBehaviour
             {
                 state.listPosition *= GetFrictionForDt(0.6f);
             }
-            state.willLandAtSelectionOffset = wla;
+            state.willLandAtSelectionOffset = willLandAtOffset;
             // Distance moved this frame, in slots. The rollover adjustment is added back so a
             // change of selectedIndex does not register as a jump.
             float diff = state.listPosition - (currentSelected - state.selectedIndex) - listPosition;
@@ -1437,15 +1437,15 @@ public class CharacterTurnTable : MonoBehaviour
             int max = isMostlySlicesSelect ? state.selectableSlices.Length - 1 : CharacterProperties.NumCharacters - 1;
             // Only slices within three slots of the selection are spawned. When hidden, only the
             // selected one is.
-            int min = Mathf.Max(selectedIndex - extrasToSpawnOnEachSide, 0);
-            int max2 = Mathf.Min(((int)selectedIndex) + extrasToSpawnOnEachSide, max);
+            int minVisibleIndex = Mathf.Max(selectedIndex - extrasToSpawnOnEachSide, 0);
+            int maxVisibleIndex = Mathf.Min(((int)selectedIndex) + extrasToSpawnOnEachSide, max);
             if (showinessAmount == 0f)
-                min = max2 = selectedIndex;
+                minVisibleIndex = maxVisibleIndex = selectedIndex;
             float female = Game.GetDistanceForTime(genderTransitionAmount);
             float yPos = bottomBackingLayerBoxHeight + (distanceBetweenBackingLayerBoxes - distanceBetweenLines * Game.GetDistanceForTime(sliceTypeLerp)) * sliceTypeIndex;
             yPos += dist;
             MaterialPropertyBlock fontBlock = null;
-            float nvcx = 0f;
+            float highlightCenterX = 0f;
             float width = 0f;
             if (showinessAmount > 0f && characterOrder.Length > 0)
             {
@@ -1470,7 +1470,7 @@ public class CharacterTurnTable : MonoBehaviour
                 // Maps into the centres of the first and last cells. With 4 characters, 0 maps to
                 // 0.125 and 1 to 0.875.
                 cameraTransitionAmount = Mathf.LerpUnclamped(oneOverDistributedCharacters * 0.5f, 1f - oneOverDistributedCharacters * 0.5f, cameraTransitionAmount);
-                nvcx = Mathf.Lerp(minCenterX, maxCenterX, cameraTransitionAmount);
+                highlightCenterX = Mathf.Lerp(minCenterX, maxCenterX, cameraTransitionAmount);
                 width = (maxCenterX - minCenterX) * oneOverDistributedCharacters;
             }
             // The gender blend is folded into -0.5..0.5 so the backing boxes turn by at most half
@@ -1482,13 +1482,13 @@ public class CharacterTurnTable : MonoBehaviour
             }
             for (int gend = 0; gend < 2; gend++)
             {
-                for (int visibleIndex = min; (shouldUpdateAliveSlices && visibleIndex <= max2); visibleIndex++)
+                for (int visibleIndex = minVisibleIndex; (shouldUpdateAliveSlices && visibleIndex <= maxVisibleIndex); visibleIndex++)
                 {
                     // For indices of unsplittable characters, every row uses the largest offset of
                     // any row, so the parts of one character stay aligned.
                     bool isCurrent = firstSelectionIndexNonSeperatableSlices >= 0 && !(visibleIndex < firstSelectionIndexNonSeperatableSlices);
 
-                    Vector3 temp = bosh + transform.position;
+                    Vector3 slicePosition = characterOffset + transform.position;
                     Quaternion rot = Quaternion.Euler(0f, 180f * (gend + female), 0f);
                     float transInAmount = showinessAmount;
                     int differenceFromCurrent = selectedIndex - visibleIndex;
@@ -1518,17 +1518,17 @@ public class CharacterTurnTable : MonoBehaviour
 
                     // Slices are created only when within 1.8 slots of the centre, or when
                     // selected. A gender barely visible through the blend is skipped.
-                    bool allow2 = (transInAmount > 0f && Utils.Abs(listCap) < 1.8f) || directFromSelection;
+                    bool createSlice = (transInAmount > 0f && Utils.Abs(listCap) < 1.8f) || directFromSelection;
                     // Parts of the other gender are not spawned until the turn is past 15%, and
                     // are dropped once it is past 85%.
                     if ((gend == 1 && female < 0.15f) || (gend == 0 && female > 0.85f))
-                        allow2 = false;
-                    CharacterSlice slice = GetSliceBySelectedIndex(sliceTypeIndex, visibleIndex, gend != 0, allow2);
-                    if (allow2 && slice != null)
+                        createSlice = false;
+                    CharacterSlice slice = GetSliceBySelectedIndex(sliceTypeIndex, visibleIndex, gend != 0, createSlice);
+                    if (createSlice && slice != null)
                     {
-                        float eypos = 0f;
+                        float extraYPos = 0f;
                         if (!directFromSelection || !alwaysAccept)
-                            eypos = dist;
+                            extraYPos = dist;
 
                         // Slices are created lazily, so a null gameObject means this is the first
                         // frame it is placed.
@@ -1577,34 +1577,34 @@ public class CharacterTurnTable : MonoBehaviour
                                 slice.zoomedInAmount = Mathf.Clamp(slice.zoomedInAmount - Time.deltaTime * 4f, 0f, desiredZoomedInAmount);
                             }
                         }
-                        if (eypos > 0f)
+                        if (extraYPos > 0f)
                         {
                             // Zoom is kept below 1 while animating in, so canConfirmSelection
                             // cannot become true before the menu is fully shown.
                             slice.zoomedInAmount = Mathf.Min(slice.zoomedInAmount, 0.99f);
                         }
-                        temp += acrossAxis * (listCap) * distanceBetweenCharacters;
-                        Vector3 temp2 = temp;
-                        temp2 -= (outwardAxis * moveSelectedTowardsCameraDistance);
-                        temp2 += (Vector3.up * distanceBewteenBackLayers * (float)sliceTypeIndex) * Game.GetDistanceForTime(1f - sliceTypeLerp);
+                        slicePosition += acrossAxis * (listCap) * distanceBetweenCharacters;
+                        Vector3 backingPosition = slicePosition;
+                        backingPosition -= (outwardAxis * moveSelectedTowardsCameraDistance);
+                        backingPosition += (Vector3.up * distanceBewteenBackLayers * (float)sliceTypeIndex) * Game.GetDistanceForTime(1f - sliceTypeLerp);
 
-                        Vector3 temp3 = temp2;
-                        temp3.z = outDist;
+                        Vector3 backingPivot = backingPosition;
+                        backingPivot.z = outDist;
                         // The placed position is rotated about the backing plane's depth by the
                         // gender rotation, so the two genders sit on opposite sides.
-                        temp2 = temp3 + (((rot) * (temp2 - temp3)));
+                        backingPosition = backingPivot + (((rot) * (backingPosition - backingPivot)));
                         if (!slice.properties.isUnlocked)
                         {
-                            temp2.x += lockedButtonXPos;
+                            backingPosition.x += lockedButtonXPos;
                         }
-                        temp2 = temp + baseRot * (temp2 - temp);
+                        backingPosition = slicePosition + baseRot * (backingPosition - slicePosition);
 
-                        temp = Vector3.Lerp(temp2, temp, Game.GetDistanceForTime(slice.zoomedInAmount));
+                        slicePosition = Vector3.Lerp(backingPosition, slicePosition, Game.GetDistanceForTime(slice.zoomedInAmount));
 
-                        temp += Vector3.up * eypos;
+                        slicePosition += Vector3.up * extraYPos;
                         slice.expectedToBeAliveOnFrame = frame;
                         float angleT = angledAmountWhenForwards;
-                        slice.AttemptCreation(temp, rot * baseRot * Quaternion.Euler(0f, angleT * slice.zoomedInAmount * showinessAmount, 0f));
+                        slice.AttemptCreation(slicePosition, rot * baseRot * Quaternion.Euler(0f, angleT * slice.zoomedInAmount * showinessAmount, 0f));
                         // A newly built slice must ignore collisions with its joint partners and
                         // with any listed pairs among the other live slices, before physics runs.
                         if (slice.gameObject != null && !alreadyConstructed)
@@ -1659,15 +1659,15 @@ public class CharacterTurnTable : MonoBehaviour
                         slice.backingBarColorBlock.SetColor("_Color", slice.currentBackingBarColor);
 
                         // With listCap negative to the right, cxsMin is greater than cxsMax, so
-                        // the highlight test checks nvcx between these flipped bounds.
+                        // the highlight test checks highlightCenterX between these flipped bounds.
                         float cxsMin = (listCap + 0.5f) * distanceBetweenCharacters;
                         float cxsMax = (listCap - 0.5f) * distanceBetweenCharacters;
 
-                        if (nvcx <= cxsMin && nvcx >= cxsMax)
+                        if (highlightCenterX <= cxsMin && highlightCenterX >= cxsMax)
                         {
                             fontBlock = slice.backingBarColorBlock;
                         }
-                        Color jgc = rarityFontColors.GetClampedElementOrDefault(slice.properties.characterProperties.rarity);
+                        Color rarityColor = rarityFontColors.GetClampedElementOrDefault(slice.properties.characterProperties.rarity);
 
                         float sumin = yPos - distanceBetweenBackingLayerBoxes * 0.5f;
                         float sumax = yPos + distanceBetweenBackingLayerBoxes * 0.5f;
@@ -1680,15 +1680,15 @@ public class CharacterTurnTable : MonoBehaviour
                             sumax -= distanceBetweenLines * 0.5f;
                         }
 
-                        DrawBox(jgc, sliceTypeIndex, cxsMin + (distanceBetweenLines * 0.5f), cxsMax - (distanceBetweenLines * 0.5f), sumin, sumax, outDist, baseRot,
-                            Quaternion.Euler(0f, 180f + fm * 180f, 0f), slice.backingBarColorBlock, bosh);
+                        DrawBox(rarityColor, sliceTypeIndex, cxsMin + (distanceBetweenLines * 0.5f), cxsMax - (distanceBetweenLines * 0.5f), sumin, sumax, outDist, baseRot,
+                            Quaternion.Euler(0f, 180f + fm * 180f, 0f), slice.backingBarColorBlock, characterOffset);
                     }
                 }
             }
             if (showinessAmount > 0f && fontBlock != null)
             {
-                float lineMin = (nvcx) - width * 0.5f;
-                float lineMax = (nvcx) + width * 0.5f;
+                float lineMin = (highlightCenterX) - width * 0.5f;
+                float lineMax = (highlightCenterX) + width * 0.5f;
 
                 Vector3 lineOrigin = Vector3.forward * (outDist - 0.05f);
                 DrawBox(Color.white, sliceTypeIndex, lineMin, lineMax, yPos + distanceBetweenBackingLayerBoxes * 0.5f - distanceBetweenLines * 0.5f, yPos + distanceBetweenBackingLayerBoxes * 0.5f, outDist,
@@ -1744,14 +1744,14 @@ public class CharacterTurnTable : MonoBehaviour
                     lastSliceTypeWithAnyVelocity = sliceTypeIndex;
                 }
             }
-            SliceScrollState state0 = scrollStates[lastSliceTypeWithAnyVelocity];
-            if (state0 != null)
+            SliceScrollState shownState = scrollStates[lastSliceTypeWithAnyVelocity];
+            if (shownState != null)
             {
                 characterInfoContainer.gameObject.SetActive(true);
                 int selectedIndex = suggestedPurchasableSelectionIndex;
                 if (selectedIndex < 0)
-                    selectedIndex = state0.selectedIndex;
-                CharacterProperties cp = state0.selectableSlices.GetClampedElementOrDefault(selectedIndex).characterProperties;
+                    selectedIndex = shownState.selectedIndex;
+                CharacterProperties cp = shownState.selectableSlices.GetClampedElementOrDefault(selectedIndex).characterProperties;
                 selectedCharacterFont.translationKey = cp.translatedNameKey;
                 int comboIndex = lockedCombinationIndexOfSuggestedPurchase;
                 shownPurchasableSliceTypesFont.gameObject.SetActive(comboIndex > 0);
@@ -1767,7 +1767,7 @@ public class CharacterTurnTable : MonoBehaviour
                     shownPurchasableDescriptionFont.translationKey = TranslationReference.Empty;
                 }
 
-                float cappedList = state0.cappedListPosition;
+                float cappedList = shownState.cappedListPosition;
                 // The info panel slides with the row's scroll. Half a slot shifts it one full
                 // width.
                 characterInfoContainer.anchorMin = new Vector2(-2f * cappedList, 0f);
