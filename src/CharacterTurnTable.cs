@@ -152,9 +152,9 @@ public class CharacterTurnTable : MonoBehaviour
         int sliceTypeIndex = 0;
         foreach (CharacterTurnTable.SliceScrollState state in scrollStates)
         {
-            CharacterSlice type = GetSelectedSlice((CharacterSlice.Type)sliceTypeIndex);
-            if (type != null)
-                state.savedIndex.Value = type.characterIndex;
+            CharacterSlice slice = GetSelectedSlice((CharacterSlice.Type)sliceTypeIndex);
+            if (slice != null)
+                state.savedIndex.Value = slice.characterIndex;
             sliceTypeIndex++;
         }
     }
@@ -1125,7 +1125,7 @@ public class CharacterTurnTable : MonoBehaviour
             }
             // Scales the decay to a 120-ticks-per-second reference, so the glide length does not
             // depend on frame rate.
-            float fps = Time.deltaTime * 120f;
+            float tickCount = Time.deltaTime * 120f;
             if (state.inputDown)
             {
                 state.totalMouseMoveDistance += (touchPos - state.previousMousePosition).magnitude;
@@ -1280,11 +1280,11 @@ public class CharacterTurnTable : MonoBehaviour
                 // about 1.95 slots.
                 willLandAtOffset = Mathf.RoundToInt(state.listPosition - state.velocity * (1f / (frictionLog)));
                 // Closed form of per-tick friction: with velocity v decaying by factor e^(k*t)
-                // where k = frictionLog, the distance moved over fps ticks is v*(e^(k*fps) - 1)/k.
+                // where k = frictionLog, the distance moved over tickCount ticks is v*(e^(k*tickCount) - 1)/k.
                 // Position and velocity must be updated together in this order, because the
                 // position step reads the velocity before it decays.
-                state.listPosition += state.velocity * ((Mathf.Pow(e, frictionLog * fps) / frictionLog) - (1f / frictionLog));
-                state.velocity *= Mathf.Pow(e, frictionLog * fps);
+                state.listPosition += state.velocity * ((Mathf.Pow(e, frictionLog * tickCount) / frictionLog) - (1f / frictionLog));
+                state.velocity *= Mathf.Pow(e, frictionLog * tickCount);
                 if (state.velocity == 0f)
                 {
                     state.listPosition *= GetFrictionForDt(0.9f);
@@ -1486,7 +1486,7 @@ public class CharacterTurnTable : MonoBehaviour
                 {
                     // For indices of unsplittable characters, every row uses the largest offset of
                     // any row, so the parts of one character stay aligned.
-                    bool isCurrent = firstSelectionIndexNonSeperatableSlices >= 0 && !(visibleIndex < firstSelectionIndexNonSeperatableSlices);
+                    bool isUnsplittable = firstSelectionIndexNonSeperatableSlices >= 0 && !(visibleIndex < firstSelectionIndexNonSeperatableSlices);
 
                     Vector3 slicePosition = characterOffset + transform.position;
                     Quaternion rot = Quaternion.Euler(0f, 180f * (gend + female), 0f);
@@ -1499,7 +1499,7 @@ public class CharacterTurnTable : MonoBehaviour
 
                     
 
-                    if (isCurrent)
+                    if (isUnsplittable)
                     {
                         for (int s = 0; s < NumSliceTypes; s++)
                         {
@@ -1671,11 +1671,11 @@ public class CharacterTurnTable : MonoBehaviour
 
                         float sumin = yPos - distanceBetweenBackingLayerBoxes * 0.5f;
                         float sumax = yPos + distanceBetweenBackingLayerBoxes * 0.5f;
-                        if (sliceTypeIndex == 0 || !isCurrent)
+                        if (sliceTypeIndex == 0 || !isUnsplittable)
                         {
                             sumin += distanceBetweenLines * 0.5f;
                         }
-                        if (sliceTypeIndex == NumSliceTypes - 1 || !isCurrent)
+                        if (sliceTypeIndex == NumSliceTypes - 1 || !isUnsplittable)
                         {
                             sumax -= distanceBetweenLines * 0.5f;
                         }
@@ -1699,13 +1699,13 @@ public class CharacterTurnTable : MonoBehaviour
         }
 
 
-        bool anyAtMinimum = true;
+        bool allHaveValidTapPress = true;
         for (int sliceTypeIndex = 0; sliceTypeIndex < NumSliceTypes; sliceTypeIndex++)
         {
             SliceScrollState state = scrollStates[sliceTypeIndex];
             if (!state.isValidTapPress)
             {
-                anyAtMinimum = false;
+                allHaveValidTapPress = false;
             }
         }
 
@@ -1721,8 +1721,8 @@ public class CharacterTurnTable : MonoBehaviour
         }
 
         // A tap beyond half a slot, taken by every row, counts as pressing the set arrows.
-        bool actuallyMoveSetLeft = anyAtMinimum && scrollStates[0].startTouchPos.x < -0.5f;
-        bool actuallyMoveSetRight = anyAtMinimum && scrollStates[0].startTouchPos.x > 0.5f;
+        bool actuallyMoveSetLeft = allHaveValidTapPress && scrollStates[0].startTouchPos.x < -0.5f;
+        bool actuallyMoveSetRight = allHaveValidTapPress && scrollStates[0].startTouchPos.x > 0.5f;
 
         bool leftArrowAllowed = !willAllLandOnSlicesFromTheSameCharacter || scrollStates[0].selectedIndex > scrollStates[0].minScrollIndex;
         bool rightArrowAllowed = !willAllLandOnSlicesFromTheSameCharacter || (scrollStates[0].selectedIndex < scrollStates[0].maxScrollIndex);
@@ -1891,13 +1891,13 @@ public class CharacterTurnTable : MonoBehaviour
 
     void UpdateAndDrawArrow(Vector3 arrowPos, SliceScrollState state, bool left)
     {
-        bool anyAtMinimum = true;
+        bool allHaveValidTapPress = true;
         for (int sliceTypeIndex = 0; sliceTypeIndex < NumSliceTypes; sliceTypeIndex++)
         {
             SliceScrollState otherState = scrollStates[sliceTypeIndex];
             if (!otherState.isValidTapPress)
             {
-                anyAtMinimum = false;
+                allHaveValidTapPress = false;
             }
         }
         
@@ -1906,7 +1906,7 @@ public class CharacterTurnTable : MonoBehaviour
         // The left arrow is shown unless the row is at index 0, and the right arrow unless it is
         // at maxScrollIndex.
         bool arrowAllowed = left ? state.selectedIndex > 0 : state.selectedIndex < state.maxScrollIndex;
-        bool arrowIsPressed = !anyAtMinimum && (state.isValidTapPress && state.startTouchPos.x * sign > 0.5f);
+        bool arrowIsPressed = !allHaveValidTapPress && (state.isValidTapPress && state.startTouchPos.x * sign > 0.5f);
         arrowPos.x = distanceBetweenCharacters * sign * relativeArrowX;
         UpdateAndDrawArrow(arrowPos, arrowState, arrowIsPressed, left, arrowAllowed, sliceArrowScale);
     }
