@@ -494,7 +494,7 @@ public class CharacterTurnTable : MonoBehaviour
 
         public float GetDifferenceToIndex(int toIndex, float withOffset = 0f)
         {
-            return (float)(selectedIndex - toIndex + (listPosition - withOffset));
+            return selectedIndex - toIndex + (listPosition - withOffset);
         }
 
         public int willLandAtIndex
@@ -685,8 +685,7 @@ public class CharacterTurnTable : MonoBehaviour
     private static Vector3 GetOutwardAxis(Vector3 acrossAxis)
     {
         // Horizontal direction at right angles to acrossAxis, pointing away from the rows.
-        Vector3 outwardAxis = Vector3.Cross(acrossAxis.normalized, Vector3.up);
-        return outwardAxis;
+        return Vector3.Cross(acrossAxis.normalized, Vector3.up);
     }
 
     public Mesh cubeMesh;
@@ -1438,7 +1437,7 @@ public class CharacterTurnTable : MonoBehaviour
             // Only slices within three slots of the selection are spawned. When hidden, only the
             // selected one is.
             int minVisibleIndex = Mathf.Max(selectedIndex - extrasToSpawnOnEachSide, 0);
-            int maxVisibleIndex = Mathf.Min(((int)selectedIndex) + extrasToSpawnOnEachSide, max);
+            int maxVisibleIndex = Mathf.Min(selectedIndex + extrasToSpawnOnEachSide, max);
             if (showinessAmount == 0f)
                 minVisibleIndex = maxVisibleIndex = selectedIndex;
             float female = Game.GetDistanceForTime(genderTransitionAmount);
@@ -1603,8 +1602,7 @@ public class CharacterTurnTable : MonoBehaviour
 
                         slicePosition += Vector3.up * extraYPos;
                         slice.expectedToBeAliveOnFrame = frame;
-                        float angleT = angledAmountWhenForwards;
-                        slice.AttemptCreation(slicePosition, rot * baseRot * Quaternion.Euler(0f, angleT * slice.zoomedInAmount * showinessAmount, 0f));
+                        slice.AttemptCreation(slicePosition, rot * baseRot * Quaternion.Euler(0f, angledAmountWhenForwards * slice.zoomedInAmount * showinessAmount, 0f));
                         // A newly built slice must ignore collisions with its joint partners and
                         // with any listed pairs among the other live slices, before physics runs.
                         if (slice.gameObject != null && !alreadyConstructed)
