@@ -158,8 +158,8 @@ public class NumericCounter : MonoBehaviour {
 			// to the right, 1 to the left, and the icon offset counts only when not right-aligned.
 			Vector3 digitsOffset = Vector3.right * (xIcon * -alignment + digitScreenWidth*0.5f - iconAlignementOffset*(1f-alignment)) * digitsScale;  
 			
-			Matrix4x4 transform = this.transform.localToWorldMatrix * Matrix4x4.TRS(digitsOffset, Quaternion.identity, Vector3.one * digitsScale);
-			Matrix4x4 transform2 = Matrix4x4.TRS(alsoDrawAtPosition, Quaternion.Euler(0, -105, 0), Vector3.one * alsoDrawAtScale);
+			Matrix4x4 digitsTransform = this.transform.localToWorldMatrix * Matrix4x4.TRS(digitsOffset, Quaternion.identity, Vector3.one * digitsScale);
+			Matrix4x4 alsoDrawTransform = Matrix4x4.TRS(alsoDrawAtPosition, Quaternion.Euler(0, -105, 0), Vector3.one * alsoDrawAtScale);
 			
 			if (iconMesh != null) {
 				iconMesh.localPosition = digitsOffset - Vector3.right * digitScreenWidth * digitsScale * 1.5f;
@@ -199,9 +199,9 @@ public class NumericCounter : MonoBehaviour {
 							Matrix4x4.TRS(offset, Quaternion.Euler(180f * decimalPart, 0, 0), Vector3.one*scale)
 							* Matrix4x4.TRS(-mesh.bounds.center - Vector3.forward*0.5f*thickness, Quaternion.identity, new Vector3(1f,1f,thickness));
 						
-						DrawMesh(mesh, transform * glyphTransform, gameObject.layer);
+						DrawMesh(mesh, digitsTransform * glyphTransform, gameObject.layer);
 						if (alsoDrawOnLayer.LayerIndex > 0 && alsoDrawAtScale > 0) {
-							DrawMesh(mesh, transform2 * glyphTransform, alsoDrawOnLayer.LayerIndex);
+							DrawMesh(mesh, alsoDrawTransform * glyphTransform, alsoDrawOnLayer.LayerIndex);
 						}
 					}
 				}
@@ -221,9 +221,9 @@ public class NumericCounter : MonoBehaviour {
 							Matrix4x4.TRS(offset, Quaternion.Euler(180f * (decimalPart-1f), 0, 0), Vector3.one*scale)
 							* Matrix4x4.TRS(-nextMesh.bounds.center - Vector3.forward*0.5f*thickness, Quaternion.identity, new Vector3(1f,1f,thickness));
 					
-					DrawMesh(nextMesh, transform * glyphTransform, gameObject.layer);
+					DrawMesh(nextMesh, digitsTransform * glyphTransform, gameObject.layer);
 					if (alsoDrawOnLayer.LayerIndex > 0 && alsoDrawAtScale > 0) {
-						DrawMesh(nextMesh, transform2 * glyphTransform, alsoDrawOnLayer.LayerIndex);
+						DrawMesh(nextMesh, alsoDrawTransform * glyphTransform, alsoDrawOnLayer.LayerIndex);
 					}
 				}
                 
