@@ -320,9 +320,9 @@ public class MainButtons : MonoBehaviour
 			string name = element.uiName;
 
 			ButtonPressed pressed = GetDelegateWithName<ButtonPressed>( name );
-			var component = t.GetComponent<MeshButton>();
-			if( pressed != null && component != null ) {
-				component.onClick.AddListener( () => {
+			var meshButton = t.GetComponent<MeshButton>();
+			if( pressed != null && meshButton != null ) {
+				meshButton.onClick.AddListener( () => {
 					pressed(); } );
 			}
             
@@ -696,8 +696,8 @@ public class MainButtons : MonoBehaviour
 				foreach( var coinObject in reviveFromCoinsObjects ) {
 					coinObject.SetActive( canShowCoins );
 				}
-				foreach( var coinObject in reviveFromVideoObjects ) {
-					coinObject.SetActive( canShowVideo );
+				foreach( var videoObject in reviveFromVideoObjects ) {
+					videoObject.SetActive( canShowVideo );
 				}
 
 				reviveCost.SetActualText( currentReviveScoreCost.ToString() );
