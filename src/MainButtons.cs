@@ -630,7 +630,7 @@ public class MainButtons : MonoBehaviour
 		// Revive is offered only below the best score, before any revive this run, and to players
 		// with some progress.
 		if( Score.effectiveScore < inventory.BestScore.Value && BiPed.Instance.numberOfRevives == 0 && inventory.DistanceReached.Value > 80 && 
-			(inventory.BestScore.Value > 50 || (inventory.BestScore.Value > coinsEarnedFromNextAd && inventory.Games.Value > coinsEarnedFromNextAd))) {
+			(inventory.BestScore.Value > 50 || (inventory.BestScore.Value > 20 && inventory.Games.Value > 20))) {
 			// only show if the player has not reached their highscore, and hasn't revived before this run
 			int gamesSinceReviveShown = Inventory.Instance.Games.Value - Inventory.Instance.LastShowedReviveOptionAtGameCount.Value;
 
@@ -651,7 +651,7 @@ public class MainButtons : MonoBehaviour
 			}
 			// 1.2 times a scalar of at least 0.5 is at least 0.6, and is 1.2 when the scalar is 1,
 			// so with a full scalar this check always passes.
-			if( Score.effectiveScore >= coinsNeededForNextPrize && Score.effectiveScore > inventory.BestScoreWithoutRevive.Value * 0.65f && UnityEngine.Random.value < 1.2f*showCountScalar ) {
+			if( Score.effectiveScore >= 100 && Score.effectiveScore > inventory.BestScoreWithoutRevive.Value * 0.65f && UnityEngine.Random.value < 1.2f*showCountScalar ) {
 				shouldShowReviveOption = true;
 			}
 		}
