@@ -337,8 +337,7 @@ public class FontRenderer : MonoBehaviour, ILayoutElement {
 			Vector3 bounds = localBoundsSize;
 			bounds.y = bounds.y * -1;
 			// center position depends on bounds size and alignment
-			Vector3 centerPosition = ((Vector3.one - alignment));
-			return Vector3.Scale(bounds, centerPosition) + Vector3.Scale(bounds, new Vector3(-0.5f, -0.5f, -0.5f));
+			return Vector3.Scale(bounds, Vector3.one - alignment) + Vector3.Scale(bounds, new Vector3(-0.5f, -0.5f, -0.5f));
 		}
 	}
 

@@ -42,7 +42,7 @@ public class NumericCounter : MonoBehaviour {
 			else if (type == CounterType.Coins) {
 				// Coins still animating towards the counter are subtracted, so the display rises
 				// as they arrive.
-				return (float)Inventory.Instance.Coins.Value - (float)Game.Instance.transientCollectedCoinValue;
+				return (float)Inventory.Instance.Coins.Value - Game.Instance.transientCollectedCoinValue;
 			}
 			else {
 				return customDesiredValue;
@@ -72,8 +72,7 @@ public class NumericCounter : MonoBehaviour {
 	}
 	
 	public static Mesh GetDigitMesh(int digit) {
-		var mesh = PCFFont.Instance.ReferenceMesh(('0' + (digit % 10)));
-		return mesh;
+		return PCFFont.Instance.ReferenceMesh(('0' + (digit % 10)));
 	}
 
 
