@@ -91,22 +91,22 @@ public class LightingSettings : MonoBehaviour
 		// begin.
 		if (weatherIndex > 5)
 		{
-			int num = 0;
+			int totalWeight = 0;
 			foreach (Weather weather in weathers)
 			{
 				// Each chance is scaled by 2000 to widen the hash range; a weather with chance 0
 				// is never picked.
-				num += weather.chance * 2000;
+				totalWeight += weather.chance * 2000;
 			}
 			// Weighted pick: subtracting weights until negative chooses a weather in proportion to
 			// its chance. With chances 10 and 30, values below 20000 give the first.
-			int num2 = Utils.Mod(IntegerNoise(weatherIndex), num);
-			foreach (Weather weather2 in weathers)
+			int pick = Utils.Mod(IntegerNoise(weatherIndex), totalWeight);
+			foreach (Weather weather in weathers)
 			{
-				num2 -= weather2.chance * 2000;
-				if (num2 < 0)
+				pick -= weather.chance * 2000;
+				if (pick < 0)
 				{
-					return weather2;
+					return weather;
 				}
 			}
 		}
@@ -118,62 +118,62 @@ public class LightingSettings : MonoBehaviour
 		get
 		{
 			// Day length and weather slot length, both in ticks.
-			long ticks = TimeSpan.FromMinutes(minutesPerDay).Ticks;
-			long ticks2 = TimeSpan.FromMinutes(minutesPerWeatherChange).Ticks;
-			long num = currentWeatherTicks;
+			long dayTicks = TimeSpan.FromMinutes(minutesPerDay).Ticks;
+			long weatherChangeTicks = TimeSpan.FromMinutes(minutesPerWeatherChange).Ticks;
+			long playTicks = currentWeatherTicks;
 			if (!Application.isPlaying)
 			{
-				num = 0L;
+				playTicks = 0L;
 			}
-			long num2 = num;
-			float num3;
-			if (ticks > 0)
+			long weatherTicks = playTicks;
+			float dayFraction;
+			if (dayTicks > 0)
 			{
 				// Fraction of the current day in [0,1), e.g. 3 minutes played with 2-minute days
 				// gives 0.5.
-				num3 = (float)(num % ticks) / (float)ticks;
+				dayFraction = (float)(playTicks % dayTicks) / (float)dayTicks;
 			}
 			else
 			{
-				num3 = 0f;
+				dayFraction = 0f;
 			}
-			long num4 = 100000L;
+			long ticksPerMeter = 100000L;
 			// A non-positive weather interval would divide by zero below, so a fixed length is
 			// used and play time is ignored.
-			if (ticks2 <= 0L)
+			if (weatherChangeTicks <= 0L)
 			{
-				ticks2 = 100000L;
-				num2 = 0L;
+				weatherChangeTicks = 100000L;
+				weatherTicks = 0L;
 			}
 			if (metersPerWeatherChange > 0f)
 			{
 				// Ticks per metre, so walking metersPerWeatherChange metres advances weather by
 				// one slot just as minutesPerWeatherChange of play does.
-				num4 = (long)((float)ticks2 / metersPerWeatherChange);
-				float num5 = MainCamera.InstancePos.z;
-				long num6 = (long)(Game.Instance.GetDistanceForWorldPosition(num5) * num4 + (long)(Utils.Mod(num5, 1f) * (float)num4));
-				if (num6 < maxWeatherDistanceTicks || Game.Instance.HasPlayerDied)
+				ticksPerMeter = (long)((float)weatherChangeTicks / metersPerWeatherChange);
+				float cameraZ = MainCamera.InstancePos.z;
+				long distanceTicks = (long)(Game.Instance.GetDistanceForWorldPosition(cameraZ) * ticksPerMeter + (long)(Utils.Mod(cameraZ, 1f) * (float)ticksPerMeter));
+				if (distanceTicks < maxWeatherDistanceTicks || Game.Instance.HasPlayerDied)
 				{
-					num6 = maxWeatherDistanceTicks;
+					distanceTicks = maxWeatherDistanceTicks;
 				}
 				else
 				{
-					maxWeatherDistanceTicks = num6;
+					maxWeatherDistanceTicks = distanceTicks;
 				}
-				num2 += num6;
+				weatherTicks += distanceTicks;
 			}
 			// Slot number and progress within it; the next slot is fetched so the two can blend.
-			long num7 = num2 / ticks2;
-			float time = (float)(num2 - num7 * ticks2) / (float)ticks2;
-			Weather weather = GetWeather((int)num7);
-			Weather weather2 = GetWeather((int)num7 + 1);
-			float time2 = timeOfDayCycle.Evaluate(num3);
-			float x = sunDirectionCycle.Evaluate(num3);
-			Vector3 defaultDirection = Quaternion.Euler(x, 0f, 0f) * Quaternion.Euler(0f, 0f, lightZRotation) * Vector3.down;
+			long weatherIndex = weatherTicks / weatherChangeTicks;
+			float weatherChangeProgress = (float)(weatherTicks - weatherIndex * weatherChangeTicks) / (float)weatherChangeTicks;
+			Weather weather = GetWeather((int)weatherIndex);
+			Weather nextWeather = GetWeather((int)weatherIndex + 1);
+			float timeOfDay = timeOfDayCycle.Evaluate(dayFraction);
+			float sunAngle = sunDirectionCycle.Evaluate(dayFraction);
+			Vector3 defaultDirection = Quaternion.Euler(sunAngle, 0f, 0f) * Quaternion.Euler(0f, 0f, lightZRotation) * Vector3.down;
 			// The blend completes in the first weatherChangeLength fraction of a slot, e.g. 0.1
 			// means the change happens over the first tenth, then holds.
-			LightingState result = LightingState.Lerp(weather.GetState(time2, defaultDirection), weather2.GetState(time2, defaultDirection), Mathf.InverseLerp(0f, weatherChangeLength, time));
-			result.shadowStrength *= shadowStrengthCycle.Evaluate(num3);
+			LightingState result = LightingState.Lerp(weather.GetState(timeOfDay, defaultDirection), nextWeather.GetState(timeOfDay, defaultDirection), Mathf.InverseLerp(0f, weatherChangeLength, weatherChangeProgress));
+			result.shadowStrength *= shadowStrengthCycle.Evaluate(dayFraction);
 			if (Game.Instance.HasPlayerDied && BiPed.Instance.unscaledTimeSinceDeath < Game.Instance.deathCamera.zoomOutAtTime)
 			{
 				// Effect fades in over the first 0.2 s after death and fades out in the last 0.1 s
@@ -182,7 +182,7 @@ public class LightingSettings : MonoBehaviour
 				result.screenEffects = LightingState.ScreenEffects.Lerp(result.screenEffects, screenEffectDuringZoomIn, t);
 			}
 			// Darkening scales RGB only; alpha is kept.
-			float a = result.globalColoring.a;
+			float alpha = result.globalColoring.a;
 			if (Application.isPlaying)
 			{
 				// Fully darkened halves the colour.
@@ -192,7 +192,7 @@ public class LightingSettings : MonoBehaviour
 			{
 				result.globalColoring = Color.white;
 			}
-			result.globalColoring.a = a;
+			result.globalColoring.a = alpha;
 			return result;
 		}
 	}
@@ -249,29 +249,29 @@ public class LightingSettings : MonoBehaviour
 		{
 			currentWeatherTicks = Inventory.Instance.StartedPlayingAtTime.TimeSince.Ticks;
 		}
-		double num = Time.deltaTime;
+		double deltaTime = Time.deltaTime;
 		if (Input.GetKey(KeyCode.W))
 		{
-			num *= 10.0;
+			deltaTime *= 10.0;
 		}
 		// Converted to ticks because weather and day positions are tracked as long ticks.
-		currentWeatherTicks += TimeSpan.FromSeconds(num).Ticks;
+		currentWeatherTicks += TimeSpan.FromSeconds(deltaTime).Ticks;
 		if (!Application.isPlaying)
 		{
 			this.m_frames = 0;
 		}
-		float num2 = 0f;
+		float darkenTarget = 0f;
 		if (Game.Instance.IsPaused)
 		{
-			num2 = 0.5f;
+			darkenTarget = 0.5f;
 		}
 		else if (Game.Instance.mainButtons.shouldDarkenWorld)
 		{
-			num2 = 1f;
+			darkenTarget = 1f;
 		}
 		// Paused darkens halfway, menus fully; changes at 4 units per unscaled second so it still
 		// moves while paused.
-		darkenWorldAmount = Utils.MoveTowards(darkenWorldAmount, num2, Game.unscaledDeltaTime * 4f, 1f);
+		darkenWorldAmount = Utils.MoveTowards(darkenWorldAmount, darkenTarget, Game.unscaledDeltaTime * 4f, 1f);
 		m_gameplayState = desiredGameplayState;
 		LightingState settings = m_gameplayState;
 		bool isInCharacterSelect = Game.Instance.IsInCharacterSelect;
@@ -286,10 +286,10 @@ public class LightingSettings : MonoBehaviour
 		{
 			settings = LightingState.Lerp(settings, launcherModeLighting.settings, Game.GetDistanceForTime(Game.Instance.launcherInAmount));
 		}
-		float num3 = 1f - Game.Instance.startupCameraTransitionOutAmount;
-		if (startupSettings != null && num3 > 0f)
+		float startupAmount = 1f - Game.Instance.startupCameraTransitionOutAmount;
+		if (startupSettings != null && startupAmount > 0f)
 		{
-			settings = LightingState.Lerp(settings, startupSettings.settings, Game.GetDistanceForTime(num3));
+			settings = LightingState.Lerp(settings, startupSettings.settings, Game.GetDistanceForTime(startupAmount));
 		}
 		m_currentState = settings;
 		m_currentState.ApplyState(true);
@@ -356,9 +356,9 @@ public class LightingSettings : MonoBehaviour
 		{
 			// Integer part selects the key pair, fraction blends them; e.g. 1.25 is a quarter of
 			// the way from afternoon to night.
-			int num = Mathf.FloorToInt(t);
-			float t2 = t - (float)num;
-			return LightingState.Lerp(GetStateForIndex(num, defaultDirection), GetStateForIndex(num + 1, defaultDirection), t2);
+			int index = Mathf.FloorToInt(t);
+			float fraction = t - (float)index;
+			return LightingState.Lerp(GetStateForIndex(index, defaultDirection), GetStateForIndex(index + 1, defaultDirection), fraction);
 		}
 	}
 
@@ -403,7 +403,7 @@ public class LightingSettings : MonoBehaviour
 			{
 				// Destroy the effect only once emission is zero and every system has no live
 				// particles, so existing particles finish.
-				bool flag = emmisionRate <= 0f;
+				bool canDestroy = emmisionRate <= 0f;
 				Utils.SetLocalZPosition(activeEffect.transform, MainCamera.InstancePos.z);
 				if (activeAudioSource != null)
 				{
@@ -417,10 +417,10 @@ public class LightingSettings : MonoBehaviour
 					emission.enabled = (emmisionRate > 0f);
 					if (particleSystem.particleCount > 0)
 					{
-						flag = false;
+						canDestroy = false;
 					}
 				}
-				if (flag)
+				if (canDestroy)
 				{
 					UnityEngine.Object.Destroy(activeEffect);
 					activeParticleSystems = null;
