@@ -131,7 +131,7 @@ public class LightingSettings : MonoBehaviour
 			{
 				// Fraction of the current day in [0,1), e.g. 3 minutes played with 2-minute days
 				// gives 0.5.
-				dayFraction = (float)(playTicks % dayTicks) / (float)dayTicks;
+				dayFraction = (float)(playTicks % dayTicks) / dayTicks;
 			}
 			else
 			{
@@ -151,7 +151,7 @@ public class LightingSettings : MonoBehaviour
 				// one slot just as minutesPerWeatherChange of play does.
 				ticksPerMeter = (long)((float)weatherChangeTicks / metersPerWeatherChange);
 				float cameraZ = MainCamera.InstancePos.z;
-				long distanceTicks = (long)(Game.Instance.GetDistanceForWorldPosition(cameraZ) * ticksPerMeter + (long)(Utils.Mod(cameraZ, 1f) * (float)ticksPerMeter));
+				long distanceTicks = Game.Instance.GetDistanceForWorldPosition(cameraZ) * ticksPerMeter + (long)(Utils.Mod(cameraZ, 1f) * ticksPerMeter);
 				if (distanceTicks < maxWeatherDistanceTicks || Game.Instance.HasPlayerDied)
 				{
 					distanceTicks = maxWeatherDistanceTicks;
@@ -164,7 +164,7 @@ public class LightingSettings : MonoBehaviour
 			}
 			// Slot number and progress within it; the next slot is fetched so the two can blend.
 			long weatherIndex = weatherTicks / weatherChangeTicks;
-			float weatherChangeProgress = (float)(weatherTicks - weatherIndex * weatherChangeTicks) / (float)weatherChangeTicks;
+			float weatherChangeProgress = (float)(weatherTicks - weatherIndex * weatherChangeTicks) / weatherChangeTicks;
 			Weather weather = GetWeather((int)weatherIndex);
 			Weather nextWeather = GetWeather((int)weatherIndex + 1);
 			float timeOfDay = timeOfDayCycle.Evaluate(dayFraction);
