@@ -124,7 +124,7 @@ public class TagConditionsSerialized : UnityEngine.ISerializationCallbackReceive
 		int serializedIdentifier = serializedNode.identifier;
 		// Product of children times amount; a product with no children scores zero rather than
 		// amount.
-		if(tag == -101)
+		if(tag == TagCondition.containerId_all)
 		{
 			if(childCount == 0)
 				tagChance = 0;
@@ -135,14 +135,14 @@ public class TagConditionsSerialized : UnityEngine.ISerializationCallbackReceive
 					tagChance *= GetChanceForAssetReadNodeFrom(asset, ref index);
 			}
 		}
-		else if(tag == -100)
+		else if(tag == TagCondition.containerId_any)
 		{
 			tagChance = 0;
 			for(int i = 0; i != childCount; i++)
 				tagChance += GetChanceForAssetReadNodeFrom(asset, ref index);
 			tagChance *= amount;
 		}
-		else if(tag == -102)
+		else if(tag == TagCondition.containerId_not)
 		{
 			tagChance = 1;
 			for(int i = 0; i != childCount; i++)
