@@ -489,7 +489,7 @@ public class Crack
 		var countdown = shutterDoorTransitionAmount;
 
 
-		var comboNum = currentPointsValueNumber;
+		var pointsValue = currentPointsValueNumber;
 
 
 		var color = currentComboColor;
@@ -498,9 +498,9 @@ public class Crack
 
 		var divisibleBy3 = (comboNumber - 1) % 3 == 0;
 
-		var firstHalf = comboNum > 1;
+		var firstHalf = pointsValue > 1;
 
-		if(comboNum > 0)
+		if(pointsValue > 0)
 		{
 			if(outlineColourPropertyBlock == null){
 				outlineColourPropertyBlock = new MaterialPropertyBlock();
@@ -597,7 +597,7 @@ public class Crack
 			
 
 
-			if(divisibleBy3Amount > 0 && comboNum > 1)
+			if(divisibleBy3Amount > 0 && pointsValue > 1)
 			{
 				divisibleBy3Amount = divisibleBy3Amount*divisibleBy3Amount;
 
@@ -780,7 +780,7 @@ public class Crack
 
 			if(isSpeedupCrack)
 			{
-				float min = 0.0f;
+				float timeSinceCollected = 0.0f;
 				// Speed-ups already passed in the current 20-unit section after death are marked
 				// collected so they are not drawn; the 0.01 floor keeps the stamp non-negative.
 				if(maxPos < 20 || Game.Instance.HasPlayerDied && (int)Inventory.Instance.DistanceReached/20 == Game.Instance.GetDistanceForWorldPosition(maxPos)/20)
@@ -792,15 +792,15 @@ public class Crack
 				}
 				if(collectedSpeedupAtTime >= 0)
 				{
-					min = Game.unscaledTime - collectedSpeedupAtTime;
+					timeSinceCollected = Game.unscaledTime - collectedSpeedupAtTime;
 				}
-				if(min < 0.3f)
+				if(timeSinceCollected < 0.3f)
 				{
 					var mesh = GlobalReferences.Instance.CoffeeMesh;
 					
 					var mat = GlobalReferences.Instance.flybackCharacterMaterial;
 					
-					var transform = Matrix4x4.TRS(coffeePos, Quaternion.Euler(0.0f, Time.time * 180, 0), Game.Instance.mainButtons.GetScaleForInAmount(Mathf.InverseLerp(0.3f, 0.0f, min)));
+					var transform = Matrix4x4.TRS(coffeePos, Quaternion.Euler(0.0f, Time.time * 180, 0), Game.Instance.mainButtons.GetScaleForInAmount(Mathf.InverseLerp(0.3f, 0.0f, timeSinceCollected)));
 					
 					Graphics.DrawMesh(mesh, transform, mat, (int)Layers.Ground, null, 0, null, true, true);
 				}
