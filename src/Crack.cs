@@ -896,7 +896,7 @@ public class Crack
         {
             explosionStartedAtTime = Game.unscaledTime;
 
-            Utils.PlayUI(GlobalReferences.Instance.tntBuzz, MaxTimeBetweenStepsThatAllowsForCombos);
+            Utils.PlayUI(GlobalReferences.Instance.tntBuzz, 0.7f);
         }
     }
 
