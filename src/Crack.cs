@@ -266,7 +266,7 @@ public class Crack
 	/// </summary>
 	public static bool IsCloseToChunkBorder(float position)
 	{
-		float chunkShiftAmount = position / 20.0f;
+		float chunkShiftAmount = position / PersistentLevelChunkPlacer.LengthPerChunk;
 
 		float frac = chunkShiftAmount - Mathf.Floor(chunkShiftAmount);
 		float minFrac = 0.0125f;
