@@ -320,11 +320,11 @@ public class Car : MonoBehaviour {
 
         m_controller.Move(skewSteerAngle, accel, accel, shouldAccel ? 0 : 1);
 
-        float levelBrightness = Game.Instance.levelBackAmount;
+        float levelBackAmount = Game.Instance.levelBackAmount;
 
         // Off the main road cars are removed only at full levelBackAmount; on it, only the listed
         // conditions count.
-        var shouldDestroy = levelBrightness >= 1f;
+        var shouldDestroy = levelBackAmount >= 1f;
         if (isOnMainRoad) {
             shouldDestroy = transform.position.z > MainCamera.InstancePos.z + 20f || transform.position.y < -1.0f || capsizedTime > 5 || timeStuckAtLowSpeed > 10;
         }
