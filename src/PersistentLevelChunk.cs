@@ -66,12 +66,12 @@ public class PersistentLevelChunk
 		{
 			get
 			{
-				int num = asset ? asset.transform.childCount : 0;
+				int count = asset ? asset.transform.childCount : 0;
 				if (assetLoader != null)
 				{
-					num = Mathf.Max(num, 1);
+					count = Mathf.Max(count, 1);
 				}
-				return num;
+				return count;
 			}
 		}
 
