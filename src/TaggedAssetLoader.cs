@@ -80,8 +80,8 @@ public class TaggedAssetLoader : RandomisedLevelComponent
 		{
 			if(transform.childCount == 0)
 			{
-				var newOriginTransform = new GameObject("origin");
-				newOriginTransform.transform.SetParent(transform, false);
+				var newOrigin = new GameObject("origin");
+				newOrigin.transform.SetParent(transform, false);
 			}
 
 			hasStartedSpawning = true;
