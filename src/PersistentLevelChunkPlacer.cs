@@ -83,8 +83,7 @@ public class PersistentLevelChunkPlacer : MonoBehaviour
 
 	public PersistentLevelChunk GetChunkAtIndex(int index)
 	{
-		var chunk = chunks.FirstOrDefault(c => c.chunkIndex == index);
-		return chunk;
+		return chunks.FirstOrDefault(c => c.chunkIndex == index);
 	}
 
 	public bool IsChunkCompleteAtPos(float zPos)
