@@ -44,8 +44,10 @@ namespace UnityEngine
         internal static void Reset()
         {
             inFixedStep = false;
-            // The real clock runs on; game and fixed time start again from it, as on a new start.
+            // The real clock runs on; game and fixed time start again from it, and the frames from 0,
+            // as on a new start.
             now = fixedNow = unscaledNow;
+            frameCount = 0;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;
         }
